@@ -88,8 +88,8 @@ namespace SVxConverter.NFF
 
         internal void SaveToFiles( string path, TNFFFileVersions version )
         {
-            LineWorkGridFile._732422468a2e47fe86bd4b557bdc000dc(path + LineWorkGridFile.GridCellFileName(GridIndexX, GridIndexY), MinX, MinY);
-            surfaceFiles._732422468a2e47fe86bd4b557bdc000da(path, GridIndexX, GridIndexY, MinX, MinY, version);
+            LineWorkGridFile.SaveToNFFStream(path + LineWorkGridFile.GridCellFileName(GridIndexX, GridIndexY), MinX, MinY);
+            surfaceFiles.SaveToFiles(path, GridIndexX, GridIndexY, MinX, MinY, version);
         }
 
         public int GridIndexX { get => gridIndexX; set => gridIndexX = value; }
@@ -103,7 +103,7 @@ namespace SVxConverter.NFF
         protected TNFFGrid( TNFFFile AOwner )
         {
             Owner = AOwner;
-            surfaceFiles = TNFFGridSurfaceFileList._732422468a2e47fe86bd4b557bdc000db();
+            surfaceFiles = TNFFGridSurfaceFileList.Create();
             LineWorkGridFile = TNFFGridLineworkFile.Create(this);
             UpdateExtents();
         }
@@ -269,7 +269,7 @@ namespace SVxConverter.NFF
                     result = ClipToBoundary(out cY2, out cX2, MaxY, y2, x2, y1, x1, cY1 <= MaxY);
                 }
             }
-            ZeroLengthLine = NFFGlobals.Hypot(x1 - x2, y1 - y2) < 0.001;
+            ZeroLengthLine = NFFUtils.HyPot(x1 - x2, y1 - y2) < 0.001;
             return result;
         }
 
@@ -323,7 +323,7 @@ namespace SVxConverter.NFF
         public void AddTriangle( TTTMTriangle Tri, int SurfaceIndex )
         {
             TNFFGridSurfaceFile gridSurfaceFile = GetSurfaceFile(SurfaceIndex);
-            gridSurfaceFile._732422468a2e47fe86bd4b557bdc000de(Tri);
+            gridSurfaceFile.AddToTriangleList(Tri);
         }
 
         public void SaveSurfacesAsTTMFiles( string Location, TNFFFile.CreateFileStreamFunc createFileFunc )
@@ -368,11 +368,11 @@ namespace SVxConverter.NFF
 
             UpdateExtents();
 
-            stream._732422468a2e47fe86bd4b557bdc000da(MinX, MinY, MaxX, MaxY, MinX, MinY);
+            stream.WriteMinMax(MinX, MinY, MaxX, MaxY, MinX, MinY);
 
             surfaceFiles.DumpToText(stream, MinX, MinY);
 
-            LineWorkGridFile._732422468a2e47fe86bd4b557bdc000dh(stream, MinX, MinY);
+            LineWorkGridFile.DumpToTextImplementation(stream, MinX, MinY);
 
             stream.Unindent();
         }
@@ -401,6 +401,7 @@ namespace SVxConverter.NFF
                         {
                             result = true;
                             AddEntity(TNFFLineworkLineEntity.Create(lineEntity.Colour, c1, c2, cZ1, c3, c4, cZ2));
+                            LineWorkGridFile.Entities.Last().Is3D = entity.Is3D;
                         }
                     }
                     break;
@@ -521,7 +522,7 @@ namespace SVxConverter.NFF
                         {
                             if (mNewSmoothedPolyLine == null)
                             {
-                                mNewSmoothedPolyLine = TNFFLineworkSmoothedPolyLineEntity._732422468a2e47fe86bd4b557bdc000dd();
+                                mNewSmoothedPolyLine = TNFFLineworkSmoothedPolyLineEntity.Create();
                                 mNewSmoothedPolyLine.Colour = entity.Colour;
                                 mNewSmoothedPolyLine.Is3D = entity.Is3D;
                                 AddEntity(mNewSmoothedPolyLine);
@@ -529,7 +530,7 @@ namespace SVxConverter.NFF
 
                             if (mNewSmoothedPolyLine.VertexCount() == 0 || PointsDiffer(mNewSmoothedPolyLine.Vertices.Last().X, mNewSmoothedPolyLine.Vertices.Last().Y, mNewSmoothedPolyLine.Vertices.Last().Z, X1, Y1, Z1))
                             {
-                                mNewSmoothedPolyLine.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(mNewSmoothedPolyLine, X1, Y1, Z1));
+                                mNewSmoothedPolyLine.Vertices.Add(TNFFLineworkSmoothedPolyLineVertexEntity.Create(mNewSmoothedPolyLine, X1, Y1, Z1));
                             }
 
                             if ((i == mVCs - 1)
@@ -540,7 +541,7 @@ namespace SVxConverter.NFF
                                 {
                                     if (PointsDiffer(mNewSmoothedPolyLine.Vertices.Last().X, mNewSmoothedPolyLine.Vertices.Last().Y, mNewSmoothedPolyLine.Vertices.Last().Z, X2, Y2, Z2))
                                     {
-                                        mNewSmoothedPolyLine.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(mNewSmoothedPolyLine, X2, Y2, Z2));
+                                        mNewSmoothedPolyLine.Vertices.Add(TNFFLineworkSmoothedPolyLineVertexEntity.Create(mNewSmoothedPolyLine, X2, Y2, Z2));
                                     }
                                 }
                                 mNewSmoothedPolyLine = null;
@@ -624,8 +625,8 @@ namespace SVxConverter.NFF
 
             for (int i = 0; i < lSections.Count; i++)
             {
-                NFFUtils._732422468a2e47fe86bd4b557bdc000du(lArcCenterY, lArcCenterX, out double Y2, out double X2, Math.PI / 2 - lSections[ i ].EndAngle, lArcRadius);
-                NFFUtils._732422468a2e47fe86bd4b557bdc000du(lArcCenterY, lArcCenterX, out double Y1, out double X1, Math.PI / 2 - lSections[ i ].StartAngle, lArcRadius);
+                NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out double Y2, out double X2, Math.PI / 2 - lSections[ i ].EndAngle, lArcRadius);
+                NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out double Y1, out double X1, Math.PI / 2 - lSections[ i ].StartAngle, lArcRadius);
                 if (lStartZ != null && lEndZ != null)
                 {
                     double lAngle1 = NFFUtils.CalcIncludedAngle(lArcStartAngle, lSections[ i ].StartAngle) * lArcRadius;
@@ -652,10 +653,8 @@ namespace SVxConverter.NFF
                 {
                     // The arc spans this whole grid cell, so pass out a full circle instead of an arc.
                     AddEntity(TNFFLineworkCircleEntity.Create(arcEntity.Colour, lArcCenterX, lArcCenterY, lArcCenterZ, lArcRadius));
-                    continue;
                 }
-
-                if (lArcRadius > NFFConstants.kNFFMaxSVLLineworkArcRadius)
+                else if (lArcRadius > NFFConstants.kNFFMaxSVLLineworkArcRadius)
                 {
                     // decompose huge radius arcs to linestrings
                     double z = lArcRadius - NFFConstants.kNFFSVLArcDecompositionTolerance;
@@ -688,8 +687,8 @@ namespace SVxConverter.NFF
                             double lX1, lY1, lX2, lY2;
                             double lZ, lZ2;
 
-                            NFFUtils._732422468a2e47fe86bd4b557bdc000du(lArcCenterY, lArcCenterX, out lX1, out lY1, Math.PI / 2 - (lSections[ i ].StartAngle + (lSegment * lI)), lArcRadius);
-                            NFFUtils._732422468a2e47fe86bd4b557bdc000du(lArcCenterY, lArcCenterX, out lX2, out lY2, Math.PI / 2 - (lSections[ i ].StartAngle + ((lSegment + 1) * lI)), lArcRadius);
+                            NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out lX1, out lY1, Math.PI / 2 - (lSections[ i ].StartAngle + (lSegment * lI)), lArcRadius);
+                            NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out lX2, out lY2, Math.PI / 2 - (lSections[ i ].StartAngle + ((lSegment + 1) * lI)), lArcRadius);
                             lZ = lNewArcStartZ + (((lSegment * lI) / lIncAngle) * (lNewArcEndZ - lNewArcStartZ));
                             lZ2 = lNewArcStartZ + ((((lSegment + 1) * lI) / lIncAngle) * (lNewArcEndZ - lNewArcStartZ));
 
@@ -728,7 +727,7 @@ namespace SVxConverter.NFF
 
         private bool PointsDiffer( double x1, double y1, double? z1, double x2, double y2, double? z2 )
         {
-            bool result = NFFGlobals.Hypot(x1 - x2, y1 - y2) >= 0.001;
+            bool result = NFFUtils.HyPot(x1 - x2, y1 - y2) >= 0.001;
             if (result)
             {
                 return true;

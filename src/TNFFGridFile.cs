@@ -87,11 +87,11 @@ public class TNFFGridLineworkFile : TNFFGridFile
     internal override void SaveToNFFStreamImplementation(Stream stream, int xOffset, int yOffset)
       {
         TNFFLineworkGridFileHeader TempHeader = new TNFFLineworkGridFileHeader();
-        TempHeader.MajicNumber.InitFromMagicNumber(NFFFileMagicNumber.MagicNumber);
-        NFFUtils.GetMajorMinorVersionNumbersFromFileVersion(this.OwnerNFFFile.FileVersion,out TempHeader.MajorVer,out TempHeader.MinorVer);
+        TempHeader.MajicNumber.InitFromMagicNumber(NFFConstants.kNFFLineworkFileMajicNumber);
+        NFFUtils.NFFVersionConvert(this.OwnerNFFFile.FileVersion,out TempHeader.MajorVer,out TempHeader.MinorVer);
         TempHeader.Origin.X = xOffset;
         TempHeader.Origin.Y = yOffset;
-        TempHeader.SaveToStream(stream);
+        TempHeader.WriteToStream(stream);
         this.Entities.SaveToNFFStream(stream,TempHeader.Origin.X,TempHeader.Origin.Y,this.OwnerNFFFile.FileVersion);
       }
 
@@ -100,8 +100,8 @@ public class TNFFGridLineworkFile : TNFFGridFile
         TNFFLineworkGridFileHeader TempHeader = new TNFFLineworkGridFileHeader();
         TNFFLineworkGridFileHeader HeaderRef = TempHeader;
         Stream sbuf = stream;
-        HeaderRef.LoadFromStream(sbuf);
-        if (TempHeader.MajicNumber.ToString() != NFFFileMagicNumber.MagicNumber)
+        HeaderRef.ReadFromStream(sbuf);
+        if (TempHeader.MajicNumber.ToString() != NFFConstants.kNFFLineworkFileMajicNumber)
           throw new NotSupportedException(@"Not NFF grid GridLinework file format!");
         TNFFFileVersions DecodedVersion;
         if (!NFFUtils.SetFileVersionFromMinorMajorVersionNumbers(TempHeader.MajorVer,TempHeader.MinorVer,out DecodedVersion))

@@ -134,7 +134,7 @@ namespace SVxConverter.NFF
               )
           + _GRID_FILE_NAME_EXTENSION_;
 
-        LGrid.SaveToFile (
+        LGrid.SaveToFiles (
           AFileName,
           AFileVersion
           );
@@ -176,7 +176,7 @@ namespace SVxConverter.NFF
     {
       if (AFilePath == TNFFFile._LINEWORK_FILENAME_)
       {
-        GridCells (0, 0).LineWorkGridFile.LoadFromFile (
+        GridCells (0, 0).LineWorkGridFile.LoadFromNFFStream (
           AFilePath
           );
       }
@@ -194,13 +194,13 @@ namespace SVxConverter.NFF
         if  (LIncludesSubGridIndices)
         {
           GridCells (LGridIndexX, LGridIndexY).
-            GetSurfaceFile (LSurfaceGridFileIndex).LoadFromFile (
+            GetSurfaceFile (LSurfaceGridFileIndex).LoadFromNFFStream (
               AFilePath
               );
         }
         else
         {
-          GridCells (LGridIndexX, LGridIndexY).LineWorkGridFile.LoadFromFile (
+          GridCells (LGridIndexX, LGridIndexY).LineWorkGridFile.LoadFromNFFStream (
             AFilePath
             );
         }

@@ -86,7 +86,7 @@ namespace SVxConverter.NFF {
                         break;
                     }
                 }
-                if (!crossAMGA) {
+                if (crossAMGA) {
                     facesIntersectingEdge[count] = (UInt16) I;
                     count++;
                 }
@@ -107,9 +107,9 @@ namespace SVxConverter.NFF {
         }
 
         private void Swap(TNFFSurfaceRunTime AData, double[] x, double[] y, int a, int b) {
-            NFFGlobals.Swap(ref x[a], ref x[b]);
-            NFFGlobals.Swap(ref AData.Triangle.Edge[a], ref AData.Triangle.Edge[b]);
-            NFFGlobals.Swap(ref y[a], ref y[b]);
+            NFFUtils.Swap(ref x[a], ref x[b]);
+            NFFUtils.Swap(ref AData.Triangle.Edge[a], ref AData.Triangle.Edge[b]);
+            NFFUtils.Swap(ref y[a], ref y[b]);
         }
 
         private void AssignEdgeVertices(TNFFSurfaceRunTime AData) {
@@ -240,11 +240,76 @@ namespace SVxConverter.NFF {
             get { return true; }
         }
 
-        internal override void LoadPackedFormatCellData(Stream stream, int dataPosition) {
+        /// <summary>
+        /// Saves the TTM in the packed cell form: the header, the vertices relative to the origin,
+        /// the edges, the triangles (three edge indexes each), then each grid edge's boundary triangles.
+        /// </summary>
+        internal override void SaveToNFFStreamImplementation(Stream stream, int xOffset, int yOffset) {
             TNFFSurfaceGridFileHeader fileHeader = new TNFFSurfaceGridFileHeader();
-            fileHeader.LoadHeader(stream);
+            fileHeader.MajicNumber.InitFromMagicNumber(NFFConstants.kNFFSurfaceFileMajicNumber);
+            NFFUtils.NFFVersionConvert(OwnerNFFFile.FileVersion, out fileHeader.MajorVer, out fileHeader.MinorVer);
+            fileHeader.SurfaceID = (ushort) SurfaceIndex;
+            fileHeader.NVertices = (ushort) TTM.Vertices.Count;
+            fileHeader.NTriangles = (ushort) TTM.Triangles.Count;
+            fileHeader.Origin.X = xOffset;
+            fileHeader.Origin.Y = yOffset;
 
-            if (fileHeader.MajicNumber.ToString() != gSurfaceMajicNumber)
+            Dictionary<TTTMVertex, int> vertexIndexes = new Dictionary<TTTMVertex, int>();
+            foreach (TTTMVertex ttmVertex in TTM.Vertices)
+                vertexIndexes.Add(ttmVertex, vertexIndexes.Count);
+
+            // Each side shared by two triangles is one edge, recorded on both faces.
+            TNFFSurfaceRunTime[] runTimeData = TTM.Triangles.Select(t => new TNFFSurfaceRunTime()).ToArray();
+            List<TNFFSurfaceEdge> edges = new List<TNFFSurfaceEdge>();
+            for (int I = 0; I < TTM.Triangles.Count; I++) {
+                TTTMTriangle triangle = TTM.Triangles[I];
+                for (int J = 0; J < 3; J++) {
+                    TTTMTriangle neighbour = triangle.Neighbours[J];
+                    if (neighbour != null && neighbour.Tag - 1 < I)
+                        continue;
+                    ushort rightFace = neighbour == null ? UInt16.MaxValue : (ushort) (neighbour.Tag - 1);
+                    int startVertex = vertexIndexes[(TTTMVertex) triangle.GetVertex(J)];
+                    int endVertex = vertexIndexes[(TTTMVertex) triangle.GetVertex((J + 1) % 3)];
+                    edges.Add(new TNFFSurfaceEdge {
+                        StartVertex = (ushort) startVertex, EndVertex = (ushort) endVertex, LeftFace = (ushort) I, RightFace = rightFace
+                    });
+                    AssignPackedFormatTriangleEdgeIndexes(fileHeader, I, startVertex, endVertex, runTimeData);
+                    AssignPackedFormatTriangleEdgeIndexes(fileHeader, rightFace, startVertex, endVertex, runTimeData);
+                    fileHeader.NEdges++;
+                }
+            }
+            foreach (TNFFSurfaceRunTime triangleData in runTimeData)
+                AssignEdgeVertices(triangleData);
+
+            FTriangleList = TTM.Triangles.ToList();
+            UInt16[][] boundaryTriangles = new UInt16[4][];
+            for (int edge = 0; edge < 4; edge++) {
+                boundaryTriangles[edge] = new UInt16[FTriangleList.Count];
+                CalcPackedFormatTriangleEdgeIndexes(FTriangleList, edge, ref fileHeader.NBoundaryTris[edge], boundaryTriangles[edge]);
+            }
+
+            fileHeader.WriteToStream(stream);
+            TNFFSurfaceVertex vertex = new TNFFSurfaceVertex();
+            foreach (TTTMVertex ttmVertex in TTM.Vertices) {
+                vertex.X = ttmVertex.X - xOffset;
+                vertex.Y = ttmVertex.Y - yOffset;
+                vertex.Z = NFFUtils.ConvertRealOrdinateToIntegerOrdinate(ttmVertex.Z);
+                vertex.SaveToStream(stream);
+            }
+            foreach (TNFFSurfaceEdge edge in edges)
+                edge.WriteToStream(stream);
+            foreach (TNFFSurfaceRunTime triangleData in runTimeData)
+                triangleData.Triangle.SaveToStream(stream);
+            for (int edge = 0; edge < 4; edge++)
+                for (int I = 0; I < fileHeader.NBoundaryTris[edge]; I++)
+                    StreamHelper.WriteWordToStream(stream, boundaryTriangles[edge][I]);
+        }
+
+        internal override void LoadFromNFFStreamImplementation(Stream stream, int dataPosition) {
+            TNFFSurfaceGridFileHeader fileHeader = new TNFFSurfaceGridFileHeader();
+            fileHeader.ReadFromStream(stream);
+
+            if (fileHeader.MajicNumber.ToString() != NFFConstants.kNFFSurfaceFileMajicNumber)
                 throw new BadImageFormatException("Unrecognised format - not an NFF gridded surface");
 
             SurfaceIndex = fileHeader.SurfaceID;
@@ -254,7 +319,7 @@ namespace SVxConverter.NFF {
             for (int i = 0; i < fileHeader.NVertices; i++) {
                 vertex.LoadFromStream(stream);
                 TTM.Vertices.Add(TTTMVertex.Create(vertex.X + fileHeader.Origin.X,
-                    vertex.Y + fileHeader.Origin.Y, NFFGlobals.ToNullableHeight(vertex.Z).Value));
+                    vertex.Y + fileHeader.Origin.Y, NFFUtils.ConvertIntegerOrdinateToRealOrdinate(vertex.Z).Value));
             }
 
             long edgeCount = fileHeader.NEdges;
@@ -263,7 +328,7 @@ namespace SVxConverter.NFF {
 
             TNFFSurfaceEdge[] surfaceEdges = new TNFFSurfaceEdge[fileHeader.NEdges];
             for (int i = 0; i < fileHeader.NEdges; i++)
-                surfaceEdges[i].LoadEdge(stream);
+                surfaceEdges[i].ReadFromStream(stream);
 
             TNFFSurfaceTriangle surfaceTriangle = new TNFFSurfaceTriangle();
             int f, g, h;
@@ -296,7 +361,7 @@ namespace SVxConverter.NFF {
             TTM.BuildTriangleLinks();
         }
 
-        internal override void SaveDiagnosticData(TTextDumpStream ADumpStream, int indent, int format) {
+        internal override void DumpToTextImplementation(TTextDumpStream ADumpStream, int indent, int format) {
             ADumpStream.WriteLine("{0}: \"{1}\"", GetType().Name, FCellName);
             ADumpStream.Indent();
 

@@ -99,8 +99,8 @@ namespace SVxConverter.NFF
         {
             TNFFDirectoryStreamHeader streamHeader = new TNFFDirectoryStreamHeader();
             
-            streamHeader.MajicNumber.InitFromMagicNumber("DIRECTORY STREAM");
-            streamHeader.SaveToStream(stream);
+            streamHeader.MajicNumber.InitFromMagicNumber(NFFConstants.kNFFIndexFileMajicNumber);
+            streamHeader.WriteToStream(stream);
 
             StreamHelper.WriteIntegerToStream(stream, Count);
 
@@ -123,8 +123,8 @@ namespace SVxConverter.NFF
             int count;
             TNFFDirectoryStreamHeader streamHeader = new TNFFDirectoryStreamHeader();
 
-            streamHeader.LoadFromStream(stream);
-            if (streamHeader.MajicNumber.ToString() != "DIRECTORY STREAM")
+            streamHeader.ReadFromStream(stream);
+            if (streamHeader.MajicNumber.ToString() != NFFConstants.kNFFIndexFileMajicNumber)
             {
                 throw new BadImageFormatException("Expected the magic number for the DirectoryStream!");
             }
@@ -164,7 +164,7 @@ namespace SVxConverter.NFF
             base.Sort(new TNFFStreamInfoComparer());
 
             //Move directory stream to the front most stream.
-            TNFFStreamInfo info = Locate(NFFCommon.NFF_DIRECTORY_STREAM);
+            TNFFStreamInfo info = Locate(NFFConstants.kNFFCompoundDocumentIndexStream);
             if (info != null)
             {
                 Remove(info);
@@ -185,7 +185,7 @@ namespace SVxConverter.NFF
             }
 
             lname = lname.ToUpperInvariant();
-            if (NFFCommon.NFF_DIRECTORY_STREAM.ToUpperInvariant() == lname && this[0].Name == lname)
+            if (NFFConstants.kNFFCompoundDocumentIndexStream.ToUpperInvariant() == lname && this[0].Name == lname)
             {
                 return this[0];
             }

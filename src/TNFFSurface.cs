@@ -148,7 +148,7 @@ namespace SVxConverter.NFF
 
             if (sl.FileVersion >= TNFFFileVersions.nffVersion32)
             {
-                line += "; Flags = {0}";
+                line += String.Format("; Flags = {0}", Flags);
             }
             Dump.WriteLine(line);
         }

@@ -1,4 +1,5 @@
 using SVxConverter.NFF.Types;
+using SVxConverter.NFF.Utils;
 using System;
 using System.IO;
 using TTMLib;
@@ -115,7 +116,7 @@ namespace SVxConverter.NFF.Linework
 					hasFlag1 = (headerByte & 32) != 0;
 					hasFlag8 = false;
 				}
-				TNFFLineWorkEntity entity = NFFGlobals.CreateLineworkEntity(elementType);
+				TNFFLineWorkEntity entity = NFFUtils.CreateLineworkEntity(elementType);
 				if (hasFlag4)
 				{
 					entity.HeaderFlags |= 4;
@@ -158,7 +159,7 @@ namespace SVxConverter.NFF.Linework
 				{
 					break;
 				}
-				TNFFLineWorkEntity entity = NFFGlobals.CreateLineworkEntity(elementType);
+				TNFFLineWorkEntity entity = NFFUtils.CreateLineworkEntity(elementType);
 				stream.Position--;
 				entity.LoadFromStream(stream);
 				Add(entity);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using SVxConverter.ArrayExt;
 using SVxConverter.NFF.Types;
 using SVxConverter.NFF.Utils;
 using TTMLib;
@@ -103,7 +102,7 @@ namespace SVxConverter.NFF.Linework
                 IsCrossSloped = false;
             }
 
-            WriteHeaderToNFFStream(stream, FileVersion);
+            SaveHeaderToNFFStream(stream, FileVersion);
             if (GuidanceID != -1)
             {
                 StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);

@@ -154,15 +154,15 @@ namespace SVxConverter.NFF.Linework
 		public override void SetEndCrossSlope( double Value ) { EndLeftCrossSlope = Value; EndRightCrossSlope = -Value; }
 		public override void Reverse()
 		{
-			NFFGlobals.Swap( ref X1, ref X2 );
-			NFFGlobals.Swap( ref Y1, ref Y2 );
-			NFFGlobals.Swap( ref Z1, ref Z2 );
-			NFFGlobals.Swap( ref StartLeftCrossSlope, ref EndRightCrossSlope );
-			NFFGlobals.Swap( ref StartRightCrossSlope, ref EndLeftCrossSlope );
+			NFFUtils.Swap( ref X1, ref X2 );
+			NFFUtils.Swap( ref Y1, ref Y2 );
+			NFFUtils.Swap( ref Z1, ref Z2 );
+			NFFUtils.Swap( ref StartLeftCrossSlope, ref EndRightCrossSlope );
+			NFFUtils.Swap( ref StartRightCrossSlope, ref EndLeftCrossSlope );
 		}
 		public override double ElementLength()
 		{
-			return NFFGlobals.Hypot( X1 - X2, Y1 - Y2 );
+			return NFFUtils.HyPot( X1 - X2, Y1 - Y2 );
 		}
 
 		#endregion

@@ -85,7 +85,7 @@ namespace SVxConverter.NFF.Linework
                 Is3D = false;
             if (!localIsCrossSloped)
                 IsCrossSloped = false;
-            WriteLineworkPolygonHeaderToNFFStream(stream, FileVersion);
+            SaveHeaderToNFFStream(stream, FileVersion);
             if (GuidanceID != -1)
                 StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);
             StreamHelper.WriteByteToStream(stream, (byte)1);
@@ -254,7 +254,7 @@ namespace SVxConverter.NFF.Linework
                 int j = Vertices.Count - 1;
                 while (i < j)
                 {
-                    NFFGlobals.Exchange(Vertices, i, j);
+                    NFFUtils.Exchange(Vertices, i, j);
                     i++;
                     j--;
                 }

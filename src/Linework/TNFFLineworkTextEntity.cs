@@ -135,9 +135,9 @@ namespace SVxConverter.NFF.Linework
 
                 stream.WriteLine("Font Name: " + FontName);
                 stream.WriteLine("Size: " + Size.ToString());
-                stream.WriteLine("Orientation: ", Orientation);
+                stream.WriteLine("Orientation: {0}", Orientation);
 
-                stream.WriteExtentsRealOrdinate(extMinX, extMinY, extMaxX, extMaxY, OriginX, OriginY);
+                stream.WriteRect(extMinX, extMinY, extMaxX, extMaxY, OriginX, OriginY);
 
                 stream.WriteCoord(X, Y, OriginX, OriginY);
                 stream.WriteLine("Format: " + ((ushort)Format).ToString());
@@ -152,11 +152,11 @@ namespace SVxConverter.NFF.Linework
         // Wrte out this instance to the passed in file stream as binary data.
         public override void SaveToNFFStream(Stream stream, double OriginX, double OriginY, TNFFFileVersions FileVersion)
         {
-            SaveEntityHeaderToNFFStream(stream, FileVersion);
+            SaveHeaderToNFFStream(stream, FileVersion);
 
             NFFUtils.WriteColourToStream(stream, (byte)Colour);
             NFFUtils.WriteFontToStream(stream, FontName);
-            StreamHelper.WriteIntegerToStream(stream, NFFGlobals.ConvertRealOrdinateToIntegerOrdinate(Size));
+            StreamHelper.WriteIntegerToStream(stream, NFFUtils.ConvertRealOrdinateToIntegerOrdinate(Size));
 
             byte Flags = 0;
             if ((Styles & TFontStyles.fsBold) == TFontStyles.fsBold)

@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Globalization;
 using TTMLib;
-using TTMLib.Maths;
+using SVxConverter.NFF.Utils;
 
 namespace SVxConverter.NFF.Types
 {
@@ -61,9 +61,9 @@ namespace SVxConverter.NFF.Types
 
         public override void Write(string value)
         {
-            if (_indentText.Length > 0)
+            if (_indentText.Length > 0 && !_ignoreIndent)
             {
-                base.Write((object)_indentText);
+                base.Write(_indentText.ToString());
             }
 
             base.Write(value);
@@ -79,7 +79,8 @@ namespace SVxConverter.NFF.Types
         {
             _ignoreIndent = IgnoreIndent;
 
-            base.WriteLine(DumpText);
+            Write(DumpText);
+            base.WriteLine();
 
             _ignoreIndent = false;
         }
@@ -130,15 +131,15 @@ namespace SVxConverter.NFF.Types
                 Y = Y - OriginY;
             }
 
-            int x = NFFGlobals.DoubleToNFFInt(X);
-            int y = NFFGlobals.DoubleToNFFInt(Y);
+            int x = NFFUtils.ConvertRealOrdinateToIntegerOrdinate(X);
+            int y = NFFUtils.ConvertRealOrdinateToIntegerOrdinate(Y);
 
             WriteLine(string.Format("{0} {1}, {2}", Prefix, x, y), IgnoreIndent);
         }
 
         public void WriteElevation(double? Value)
         {
-            int Z = NFFGlobals.DoubleToNFFInt(Value);
+            int Z = NFFUtils.ConvertRealOrdinateToIntegerOrdinate(Value);
             WriteLine(string.Format("Z: {0}", Z));
         }
 

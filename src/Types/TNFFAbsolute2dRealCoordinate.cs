@@ -10,7 +10,7 @@ namespace SVxConverter.NFF.Types
     public int X;
     public int Y;
 
-    internal void WritetoStream(Stream jo)
+    internal void WriteToStream(Stream jo)
     {
       StreamHelper.WriteIntegerToStream(jo, X);
       StreamHelper.WriteIntegerToStream(jo, Y);

@@ -8,9 +8,9 @@ namespace SVxConverter.NFF.Types
   {
     public readonly TNFFMagicNumberType MajicNumber = new TNFFMagicNumberType();
 
-    internal virtual void WritetoStream(Stream mx)
+    internal virtual void WriteToStream(Stream mx)
     {
-      MajicNumber.WritetoStream(mx);
+      MajicNumber.WriteToStream(mx);
     }
 
     internal virtual void ReadFromStream(Stream nc)

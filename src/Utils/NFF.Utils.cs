@@ -18,7 +18,7 @@ namespace SVxConverter.NFF.Utils
             double aCenterX, double aCenterY, double aRadiusX, double aRadiusY, double aMinX, double aMaxX,
             double aYValue, out double unknownAngleForYValue)
         {
-            if (Between(aYValue, aCenterY - aRadiusY, aCenterY + aRadiusY))
+            if (InRange(aYValue, aCenterY - aRadiusY, aCenterY + aRadiusY))
             {
                 unknownAngleForYValue = Math.Asin((aYValue - aCenterY) / aRadiusY);
             }
@@ -30,18 +30,18 @@ namespace SVxConverter.NFF.Utils
                 return;
             }
 
-            if (Between(ArcPointX(aCenterX, aRadiusX, unknownAngleForYValue), aMinX, aMaxX))
+            if (InRange(CircleX(aCenterX, aRadiusX, unknownAngleForYValue), aMinX, aMaxX))
             {
-                AddDistinct(retValArr, aStartAngle, aEndAngle, unknownAngleForYValue);
+                NormalizeAngle(retValArr, aStartAngle, aEndAngle, unknownAngleForYValue);
             }
 
             // Asin only gives angles in [-PI/2, PI/2]. The other angle with the same sine, PI
             // minus it, covers the left half of the ellipse, so both are tested against the X
             // range.
             unknownAngleForYValue = Math.PI - unknownAngleForYValue;
-            if (Between(ArcPointX(aCenterX, aRadiusX, unknownAngleForYValue), aMinX, aMaxX))
+            if (InRange(CircleX(aCenterX, aRadiusX, unknownAngleForYValue), aMinX, aMaxX))
             {
-                AddDistinct(retValArr, aStartAngle, aEndAngle, unknownAngleForYValue);
+                NormalizeAngle(retValArr, aStartAngle, aEndAngle, unknownAngleForYValue);
             }
         }
 
@@ -70,7 +70,7 @@ namespace SVxConverter.NFF.Utils
 
             if (aClockwise)
             {
-                NFFGlobals.Swap(ref aStartAngle, ref aEndAngle);
+                NFFUtils.Swap(ref aStartAngle, ref aEndAngle);
             }
 
             // Shifts both ends by a full turn so the start is non-negative while the sweep is
@@ -88,25 +88,25 @@ namespace SVxConverter.NFF.Utils
             }
 
             //only add end points which are actually IN
-            if (Between(ArcPointX(aCenterX, aRadiusX, aStartAngle),
-                    ArcPointY(aCenterY, aRadiusY, aStartAngle), aMinX, aMaxX, aMinY, aMaxY))
+            if (InRange(CircleX(aCenterX, aRadiusX, aStartAngle),
+                    CircleY(aCenterY, aRadiusY, aStartAngle), aMinX, aMaxX, aMinY, aMaxY))
             {
-                AddDistinct(lRetValArr, aStartAngle, aEndAngle, aStartAngle);
+                NormalizeAngle(lRetValArr, aStartAngle, aEndAngle, aStartAngle);
             }
 
-            if (Between(ArcPointX(aCenterX, aRadiusX, aEndAngle),
-                    ArcPointY(aCenterY, aRadiusY, aEndAngle), aMinX, aMaxX, aMinY, aMaxY))
+            if (InRange(CircleX(aCenterX, aRadiusX, aEndAngle),
+                    CircleY(aCenterY, aRadiusY, aEndAngle), aMinX, aMaxX, aMinY, aMaxY))
             {
-                AddDistinct(lRetValArr, aStartAngle, aEndAngle, aEndAngle);
+                NormalizeAngle(lRetValArr, aStartAngle, aEndAngle, aEndAngle);
             }
 
             // Boundaries are tested in order: left edge, bottom, right edge, top. Crossings are
-            // sorted later, so the order only affects which duplicates AddDistinct drops.
-            HandleVerticalClipping(lRetValArr, aStartAngle, aEndAngle, aCenterX, aCenterY, aRadiusX, aRadiusY, aMinX,
+            // sorted later, so the order does not matter; NormalizeAngle keeps duplicates.
+            AddExtentAngles(lRetValArr, aStartAngle, aEndAngle, aCenterX, aCenterY, aRadiusX, aRadiusY, aMinX,
                 aMaxX, aMinY, aMaxY, aMinX, out var UnknownAngle);
             HandleClipping(lRetValArr, aStartAngle, aEndAngle, aCenterX, aCenterY, aRadiusX, aRadiusY, aMinX, aMaxX,
                 aMinY, out UnknownAngle);
-            HandleVerticalClipping(lRetValArr, aStartAngle, aEndAngle, aCenterX, aCenterY, aRadiusX, aRadiusY, aMinX,
+            AddExtentAngles(lRetValArr, aStartAngle, aEndAngle, aCenterX, aCenterY, aRadiusX, aRadiusY, aMinX,
                 aMaxX, aMinY, aMaxY, aMaxX, out UnknownAngle);
             HandleClipping(lRetValArr, aStartAngle, aEndAngle, aCenterX, aCenterY, aRadiusX, aRadiusY, aMinX, aMaxX,
                 aMaxY, out UnknownAngle);
@@ -306,7 +306,7 @@ namespace SVxConverter.NFF.Utils
         {
             if (isCW)
             {
-                NFFGlobals.Swap(ref startAngle, ref endAngle);
+                NFFUtils.Swap(ref startAngle, ref endAngle);
             }
 
             // Because NormalizeAngles takes the shorter way round, the result has magnitude at

@@ -132,7 +132,7 @@ namespace SVxConverter.NFF.Utils
             // Splits the parameter range at its midpoint. Recursion stops only once the curve's
             // mid point is within ATolerance of the chord.
             double MidParam = (StartParam + EndParam) / 2.0;
-            TXYZ MidArcPoint = _732422468a2e47fe86bd4b557bdc000dq(DeltaX, DeltaY, AlphaPlusBeta, AlphaPlusBetaPlusAlpha, Alpha, PrevVertex, MidParam, StartPoint, EndPoint);
+            TXYZ MidArcPoint = Bezier3(DeltaX, DeltaY, AlphaPlusBeta, AlphaPlusBetaPlusAlpha, Alpha, PrevVertex, MidParam, StartPoint, EndPoint);
 
             if (Math.Abs(TriCalcs.GetPointOffset(StartPoint, EndPoint, MidArcPoint)) > ATolerance)
             {
@@ -260,7 +260,7 @@ namespace SVxConverter.NFF.Utils
         /// <summary>
         /// Computes the included angle between two provided angles
         /// </summary>
-        public static double CalcIncludedAngle(double fromAngle, double toAngle, bool ClockWise)
+        public static double CalcIncludedAngle(double fromAngle, double toAngle, bool ClockWise = true)
         {
             double angle = anglediff(fromAngle, toAngle);
             

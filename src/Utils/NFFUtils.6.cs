@@ -1,5 +1,6 @@
 using System;
-using TTMLib.Tools;
+using System.Collections.Generic;
+using SVxConverter.NFF.Linework;
 
 namespace SVxConverter.NFF.Utils
 {
@@ -19,7 +20,7 @@ namespace SVxConverter.NFF.Utils
             // Orders the bounds so that x1 is the lower one; the callers' order of the bounds does
             // not matter.
             if (x1 > x3)
-                NFFGlobals.Swap(ref x3, ref x1);
+                NFFUtils.Swap(ref x3, ref x1);
 
             bool result = x1 - eps <= x2 && x2 <= x3 + eps;
 
@@ -369,6 +370,28 @@ namespace SVxConverter.NFF.Utils
             lhs = rhs;
             rhs = temp;
         } // Swap_Double()
+
+        public static void Swap<T>(ref T lhs, ref T rhs)
+        {
+            T temp = lhs;
+            lhs = rhs;
+            rhs = temp;
+        }
+
+        // Swaps the items at I and J of the list.
+        public static void Exchange<T>(IList<T> list, int i, int j)
+        {
+            T temp = list[i];
+            list[i] = list[j];
+            list[j] = temp;
+        }
+
+        // A new, empty entity of the element type, made through the class that
+        // NFFLinework.NFFLineWorkEntityTypeClass lists for it.
+        public static TNFFLineWorkEntity CreateLineworkEntity(TNFFLineWorkElementType elementType)
+        {
+            return (TNFFLineWorkEntity)Activator.CreateInstance(NFFLinework.NFFLineWorkEntityTypeClass[(int)elementType], true);
+        }
 
     }
 

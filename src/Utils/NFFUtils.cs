@@ -44,7 +44,7 @@ namespace SVxConverter.NFF.Utils
             switch (color)
             {
                 case NFFUtils.NFFColours.Black:
-                    return 61440;
+                    return 0;
                 case NFFUtils.NFFColours.DarkRed:
                     return 8388608;
                 case NFFUtils.NFFColours.DarkGreen:
