@@ -160,7 +160,7 @@ namespace SVxConverter.NFF.Linework
 
         public override TNFFBoundingBox BoundingBox()
         {
-            NFFUtils.arc_bounding_rectangle(X1, Y1, X2, Y2, CX, CY, true, false, out double MinX, out double MinY, out double MaxX, out double MaxY);
+            NFFUtils.arc_bounding_rectangle(X1, Y1, X2, Y2, CX, CY, true, true, out double MinX, out double MinY, out double MaxX, out double MaxY);
             return new TNFFBoundingBox(MinX, MinY, MaxX, MaxY);
         }
 
