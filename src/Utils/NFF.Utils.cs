@@ -158,7 +158,7 @@ namespace SVxConverter.NFF.Utils
             {
                 var lTemp = CurveSegmentEndX - CurveSegmentStartX;
 
-                var d = TTMMathUtils.HYPOT(lTemp, CurveSegmentEndY - CurveSegmentStartY);
+                var d = Sqr(TTMMathUtils.HYPOT(lTemp, CurveSegmentEndY - CurveSegmentStartY));
 
                 // 2.0 lies outside the 0..1 range of the curve parameter and marks "no projection"
                 // when the segment is too short. A negative discriminant instead reports T as
@@ -176,9 +176,10 @@ namespace SVxConverter.NFF.Utils
                 var lTemp2 = PointToTestX - CurveSegmentStartX;
 
                 var lTemp3 = PointToTestY - CurveSegmentStartY;
-                // lTemp4 and lTemp5 are the point's coordinates in the chord frame, scaled by 1/d.
+                // lTemp4 and lTemp5 are the point's coordinates in the chord frame, scaled by 1/d,
+                // d being the squared chord length, so that the chord runs from 0 to 1.
                 // lTemp4 is the perpendicular (cross) part and lTemp5 the along-chord (dot) part.
-                // For a chord from (0,0) to (2,0) and point (1,1), d=2, so lTemp4=1 and lTemp5=1.
+                // For a chord from (0,0) to (2,0) and point (1,1), d=4, so lTemp4=0.5 and lTemp5=0.5.
                 var lTemp4 = ((lTemp * lTemp3) - (CurveSegmentEndY - CurveSegmentStartY) * lTemp2) / d;
 
                 var lTemp5 = (lTemp * lTemp2 + (CurveSegmentEndY - CurveSegmentStartY) * lTemp3) / d;
@@ -223,14 +224,12 @@ namespace SVxConverter.NFF.Utils
                 offset = Math.Sqrt(lTemp4 * lTemp4 + (lTemp5 - y1C) * (lTemp5 - y1C));
 
                 ol = Alpha * y1C;
-                // Math.Sqrt of a negative y1C gives NaN, not an exception. The catch below
-                // therefore does not cover it, and NaN carries on into offset.
-                nv = Math.Sqrt(y1C);
+                nv = Sqr(y1C);
                 ol -= (2 * Alpha + Beta) * nv;
                 ol += (Alpha + Beta) * nv * y1C;
 
                 // The sign of offset follows the side of the chord, with points where lTemp4 > 0
-                // coming out negative. It is then scaled by the square root of the chord length.
+                // coming out negative. It is then scaled by the chord length, the square root of d.
                 if (lTemp4 > 0)
                 {
                     offset = -(offset - ol);
@@ -336,7 +335,7 @@ namespace SVxConverter.NFF.Utils
             var lTemp = CurveSegmentEndX - CurveSegmentStartX;
             var lTemp3 = CurveSegmentEndY - CurveSegmentStartY;
             var lTemp4 = -lTemp3;
-            var lTemp5 = Math.Sqrt(t) * 3 * (Alpha + Beta) - t * 2 * (2 * Alpha + Beta) + Alpha;
+            var lTemp5 = Sqr(t) * 3 * (Alpha + Beta) - t * 2 * (2 * Alpha + Beta) + Alpha;
 
             var lTemp6 = lTemp + lTemp5 * lTemp4;
             var lTemp7 = lTemp3 + lTemp5 * lTemp;
@@ -347,7 +346,7 @@ namespace SVxConverter.NFF.Utils
             // negated so its sign follows the convention of DistanceToNFFCurve.
             Offset = -(Offset / HyPot(lTemp, lTemp3));
 
-            var lTemp10 = t * Math.Sqrt(t) * (Alpha + Beta) - Math.Sqrt(t) * (2 * Alpha + Beta) + t * Alpha;
+            var lTemp10 = t * Sqr(t) * (Alpha + Beta) - Sqr(t) * (2 * Alpha + Beta) + t * Alpha;
             y = CurveSegmentStartY + t * lTemp3 + (Offset + lTemp10) * lTemp9;
             x = CurveSegmentStartX + t * lTemp + (Offset + lTemp10) * lTemp8;
         }

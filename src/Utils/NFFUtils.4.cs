@@ -55,7 +55,7 @@ namespace SVxConverter.NFF.Utils
                 // outside the loop. Fraction 1 is never evaluated here.
                 for (int i = 1; i < NumSegments; i++)
                 {
-                    s = Math.Sqrt(dFraction);
+                    s = Sqr(dFraction);
                     // b is the offset across the chord as a multiple of the chord length. At
                     // fraction 0 it is 0, and at fraction 1 it is R - C + alpha = 0, so the curve
                     // meets both end points.
@@ -93,7 +93,7 @@ namespace SVxConverter.NFF.Utils
         {
             // Same formula as the loop in DecomposeSmoothPolylineSegmentToPolyLine; the two must
             // be kept in step if either one changes.
-            double s = Math.Sqrt(multiplier);
+            double s = Sqr(multiplier);
             double b = R * s * multiplier - C * s + alpha * multiplier;
             TXYZ returnVal = new TXYZ();
             returnVal.X = p1.X + dx * multiplier;

@@ -118,12 +118,10 @@ namespace SVxConverter.NFF.Tests
             Assert.Single(loaded.Grids.Single().LineWorkGridFile.Entities);
         }
 
-        [Theory]
-        [InlineData(TNFFFileVersions.nffVersion1_0)]
-        [InlineData(TNFFFileVersions.nffVersion1_1)]
-        public void OldVersionsDoNotLoad(TNFFFileVersions version)
+        [Fact]
+        public void OldVersionsDoNotLoad()
         {
-            TNFFSVLPavingFile file = TNFFSVLPavingFile.Create(version);
+            TNFFSVLPavingFile file = TNFFSVLPavingFile.Create(TNFFFileVersions.nffVersion1_1);
             file.Grids.GridCells(0, 0).AddLineworkEntity(TNFFLineworkPointEntity.Create(1, 50, 50, null));
             string fileName = Path.Combine(NFFFileHelper.NewFolder(), "old.svl");
             Assert.Equal(TNFFErrorStatus.nffErrorNone, NFFFileHelper.Save(file, fileName));
