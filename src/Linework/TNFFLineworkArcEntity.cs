@@ -90,7 +90,7 @@ namespace SVxConverter.NFF.Linework
                 if (Is3D)
                     stream.WriteElevation(Z2);
                 stream.WriteCoord(CX, CY, OriginX, OriginY, "Centre:");
-                stream.WriteLine("ClockWise: {0}", WasClockWise);
+                stream.WriteLine(string.Format("ClockWise: {0}", WasClockWise));
             }
             finally
             {
