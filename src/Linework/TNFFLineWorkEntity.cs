@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using SVxConverter.NFF.Types;
+using SVxConverter.NFF.Utils;
 using TTMLib;
 
 namespace SVxConverter.NFF.Linework
@@ -143,6 +144,27 @@ namespace SVxConverter.NFF.Linework
         {
             base.LoadFromStream(stream);
             GuidanceID = StreamHelper.ReadIntegerFromStream(stream);
+        }
+
+        // What the NFF forms of the arc, polyline and smoothed polyline begin with: the header, the
+        // guidance ID where there is one, a byte 1, the colour and the entity flags.
+        protected void SaveGuidableHeaderToNFFStream(Stream stream, TNFFFileVersions FileVersion)
+        {
+            SaveHeaderToNFFStream(stream, FileVersion);
+            if (GuidanceID != -1)
+                StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);
+            StreamHelper.WriteByteToStream(stream, (byte)1);
+            NFFUtils.WriteColourToStream(stream, (byte)Colour);
+            StreamHelper.WriteByteToStream(stream, EntityFlags);
+        }
+
+        protected void LoadGuidableHeaderFromNFFStream(Stream stream, bool HasGuidanceID)
+        {
+            if (HasGuidanceID)
+                GuidanceID = StreamHelper.ReadWordFromStream(stream);
+            StreamHelper.ReadByteFromStream(stream);
+            Colour = NFFUtils.ReadColourFromStream(stream);
+            EntityFlags = StreamHelper.ReadByteFromStream(stream);
         }
 
         // The entities that have these override them.

@@ -100,12 +100,7 @@ namespace SVxConverter.NFF.Linework
 
         public override void SaveToNFFStream(Stream stream, double OriginX, double OriginY, TNFFFileVersions FileVersion)
         {
-            SaveHeaderToNFFStream(stream, FileVersion);
-            if (GuidanceID != -1)
-                StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);
-            StreamHelper.WriteByteToStream(stream, (byte)1);
-            NFFUtils.WriteColourToStream(stream, (byte)Colour);
-            StreamHelper.WriteByteToStream(stream, EntityFlags);
+            SaveGuidableHeaderToNFFStream(stream, FileVersion);
             NFFUtils.WriteCoordToStream(stream, X1, Y1, OriginX, OriginY);
             if (Is3D)
                 NFFUtils.WriteElevationToStream(stream, Z1);
@@ -120,11 +115,7 @@ namespace SVxConverter.NFF.Linework
 
         public override void LoadFromNFFStream(Stream stream, double? OriginX, double? OriginY, bool HasGuidanceID, TNFFFileVersions FileVersion)
         {
-            if (HasGuidanceID)
-                GuidanceID = StreamHelper.ReadWordFromStream(stream);
-            StreamHelper.ReadByteFromStream(stream);
-            Colour = NFFUtils.ReadColourFromStream(stream);
-            EntityFlags = StreamHelper.ReadByteFromStream(stream);
+            LoadGuidableHeaderFromNFFStream(stream, HasGuidanceID);
             bool HasZ = (HeaderFlags & 1) != 0;
             NFFUtils.ReadCoordFromStream(stream, out X1, out Y1, OriginX, OriginY);
             Z1 = HasZ ? NFFUtils.ReadFixedPoint32FromStream(stream) : null;

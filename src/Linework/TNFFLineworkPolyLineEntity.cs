@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SVxConverter.NFF.Types;
@@ -108,12 +109,7 @@ namespace SVxConverter.NFF.Linework
 
         public override void SaveToNFFStream(Stream stream, double OriginX, double OriginY, TNFFFileVersions FileVersion)
         {
-            SaveHeaderToNFFStream(stream, FileVersion);
-            if (GuidanceID != -1)
-                StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);
-            StreamHelper.WriteByteToStream(stream, (byte)1);
-            NFFUtils.WriteColourToStream(stream, (byte)Colour);
-            StreamHelper.WriteByteToStream(stream, EntityFlags);
+            SaveGuidableHeaderToNFFStream(stream, FileVersion);
             TNFFBoundingBox Box = BoundingBox();
             NFFUtils.WriteRectToStream(stream, Box.MinX, Box.MinY, Box.MaxX, Box.MaxY, OriginX, OriginY);
             StreamHelper.WriteWordToStream(stream, (ushort)Vertices.Count);
@@ -129,11 +125,7 @@ namespace SVxConverter.NFF.Linework
 
         public override void LoadFromNFFStream(Stream stream, double? OriginX, double? OriginY, bool HasGuidanceID, TNFFFileVersions FileVersion)
         {
-            if (HasGuidanceID)
-                GuidanceID = StreamHelper.ReadWordFromStream(stream);
-            StreamHelper.ReadByteFromStream(stream);
-            Colour = NFFUtils.ReadColourFromStream(stream);
-            EntityFlags = StreamHelper.ReadByteFromStream(stream);
+            LoadGuidableHeaderFromNFFStream(stream, HasGuidanceID);
             NFFUtils.ReadRectFromStream(stream, out double MinX, out double MinY, out double MaxX, out double MaxY, OriginX, OriginY);
             int Count = StreamHelper.ReadWordFromStream(stream);
             for (int i = 0; i < Count; i++)
@@ -161,6 +153,12 @@ namespace SVxConverter.NFF.Linework
         }
 
         public override TNFFBoundingBox BoundingBox()
+        {
+            return VertexBoundingBox(Vertices);
+        }
+
+        // The bounding box of the vertices; an empty one where there are none.
+        internal static TNFFBoundingBox VertexBoundingBox(IEnumerable<TNFFLineworkPolyLineVertexEntity> Vertices)
         {
             TNFFBoundingBox? Result = null;
             foreach (TNFFLineworkPolyLineVertexEntity Vertex in Vertices)

@@ -90,12 +90,7 @@ namespace SVxConverter.NFF.Linework
         // Each vertex: its coordinate, its elevation when 3D, then Alpha and Beta.
         public override void SaveToNFFStream(Stream stream, double OriginX, double OriginY, TNFFFileVersions FileVersion)
         {
-            SaveHeaderToNFFStream(stream, FileVersion);
-            if (GuidanceID != -1)
-                StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);
-            StreamHelper.WriteByteToStream(stream, (byte)1);
-            NFFUtils.WriteColourToStream(stream, (byte)Colour);
-            StreamHelper.WriteByteToStream(stream, EntityFlags);
+            SaveGuidableHeaderToNFFStream(stream, FileVersion);
             StreamHelper.WriteWordToStream(stream, (ushort)Vertices.Count);
             foreach (TNFFLineworkSmoothedPolyLineVertexEntity Vertex in Vertices)
             {
@@ -109,11 +104,7 @@ namespace SVxConverter.NFF.Linework
 
         public override void LoadFromNFFStream(Stream stream, double? OriginX, double? OriginY, bool HasGuidanceID, TNFFFileVersions FileVersion)
         {
-            if (HasGuidanceID)
-                GuidanceID = StreamHelper.ReadWordFromStream(stream);
-            StreamHelper.ReadByteFromStream(stream);
-            Colour = NFFUtils.ReadColourFromStream(stream);
-            EntityFlags = StreamHelper.ReadByteFromStream(stream);
+            LoadGuidableHeaderFromNFFStream(stream, HasGuidanceID);
             int Count = StreamHelper.ReadWordFromStream(stream);
             for (int i = 0; i < Count; i++)
             {
@@ -149,11 +140,7 @@ namespace SVxConverter.NFF.Linework
 
         public override TNFFBoundingBox BoundingBox()
         {
-            TNFFBoundingBox? Result = null;
-            foreach (TNFFLineworkSmoothedPolyLineVertexEntity Vertex in Vertices)
-                Result = Result == null ? NFFLinework.NFFBoundingBox(Vertex.X, Vertex.Y, Vertex.X, Vertex.Y)
-                                        : NFFLinework.ExtendBoundingBox(Result.Value, Vertex.X, Vertex.Y);
-            return Result ?? new TNFFBoundingBox();
+            return TNFFLineworkPolyLineEntity.VertexBoundingBox(Vertices);
         }
 
         public override bool HasValidHeight()
