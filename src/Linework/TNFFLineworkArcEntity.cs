@@ -110,7 +110,7 @@ namespace SVxConverter.NFF.Linework
             NFFUtils.WriteCoordToStream(stream, CX, CY, OriginX, OriginY);
             if (Is3D)
                 NFFUtils.WriteElevationToStream(stream, CZ);
-            StreamHelper.WriteByteToStream(stream, (byte)((WasClockWise ? kArcWasClockWise : 0) | (SingleArcEdgePoint ? kArcSingleArcEdgePoint : 0)));
+            WriteArcFlagsToStream(stream);
         }
 
         public override void LoadFromNFFStream(Stream stream, double? OriginX, double? OriginY, bool HasGuidanceID, TNFFFileVersions FileVersion)
@@ -123,9 +123,7 @@ namespace SVxConverter.NFF.Linework
             Z2 = HasZ ? NFFUtils.ReadFixedPoint32FromStream(stream) : null;
             NFFUtils.ReadCoordFromStream(stream, out CX, out CY, OriginX, OriginY);
             CZ = HasZ ? NFFUtils.ReadFixedPoint32FromStream(stream).Value : 0;
-            byte ArcFlags = StreamHelper.ReadByteFromStream(stream);
-            WasClockWise = (ArcFlags & kArcWasClockWise) != 0;
-            SingleArcEdgePoint = (ArcFlags & kArcSingleArcEdgePoint) != 0;
+            ReadArcFlagsFromStream(stream);
         }
 
         public override void SaveToStream(Stream stream)
@@ -134,7 +132,7 @@ namespace SVxConverter.NFF.Linework
             NFFUtils.WriteXYZToStream(stream, X1, Y1, Z1);
             NFFUtils.WriteXYZToStream(stream, X2, Y2, Z2);
             NFFUtils.WriteXYZToStream(stream, CX, CY, CZ);
-            StreamHelper.WriteByteToStream(stream, (byte)((WasClockWise ? kArcWasClockWise : 0) | (SingleArcEdgePoint ? kArcSingleArcEdgePoint : 0)));
+            WriteArcFlagsToStream(stream);
         }
 
         public override void LoadFromStream(Stream stream)
@@ -144,6 +142,17 @@ namespace SVxConverter.NFF.Linework
             NFFUtils.ReadXYZFromStream(stream, out X2, out Y2, out Z2);
             NFFUtils.ReadXYZFromStream(stream, out CX, out CY, out double? CentreZ);
             CZ = CentreZ.Value;
+            ReadArcFlagsFromStream(stream);
+        }
+
+        // The byte that both stream forms end with: the arc's sense and its SingleArcEdgePoint.
+        private void WriteArcFlagsToStream(Stream stream)
+        {
+            StreamHelper.WriteByteToStream(stream, (byte)((WasClockWise ? kArcWasClockWise : 0) | (SingleArcEdgePoint ? kArcSingleArcEdgePoint : 0)));
+        }
+
+        private void ReadArcFlagsFromStream(Stream stream)
+        {
             byte ArcFlags = StreamHelper.ReadByteFromStream(stream);
             WasClockWise = (ArcFlags & kArcWasClockWise) != 0;
             SingleArcEdgePoint = (ArcFlags & kArcSingleArcEdgePoint) != 0;
