@@ -145,8 +145,11 @@ namespace SVxConverter.NFF
         {
             using (FileStorage = openFileFunc(Filename))
             {
+                // A stream shorter than the header (20 bytes) and the directory's offset (4 bytes) leaves
+                // the header blank, and is refused below.
                 TNFFIndexFileHeader Header = new TNFFIndexFileHeader();
-                Header.ReadFromStream(FileStorage);
+                if (FileStorage.Length >= 24)
+                    Header.ReadFromStream(FileStorage);
                 if (Header.MajicNumber.ToString() != NFFConstants.kNFFIndexFileMajicNumber
                     || !NFFUtils.SetFileVersionFromMinorMajorVersionNumbers(Header.MajorVer, Header.MinorVer, out TNFFFileVersions Version))
                 {

@@ -29,6 +29,8 @@ namespace SVxConverter.NFF
 
         public int SurfaceFileCount => GetSurfaceFileCount();
 
+        internal TNFFGridSurfaceFileList SurfaceFiles => surfaceFiles;
+
         protected void SetGridIndexX( int value )
         {
             GridIndexX = value;
@@ -332,7 +334,7 @@ namespace SVxConverter.NFF
 
             for (int i = 0; i < surfaceFiles.Count; i++)
             {
-                FileName = string.Format("{0}\\grid_{1}_{2}_{3}.ttm", Location, GridIndexX, GridIndexY, surfaceFiles[ i ].SurfaceIndex);
+                FileName = System.IO.Path.Combine(Location, string.Format("grid_{0}_{1}_{2}.ttm", GridIndexX, GridIndexY, surfaceFiles[ i ].SurfaceIndex));
                 using (var fileStream = createFileFunc.Invoke(FileName))
                 {
                     surfaceFiles[ i ].TTM.SaveToFile(fileStream);

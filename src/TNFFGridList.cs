@@ -557,9 +557,9 @@ namespace SVxConverter.NFF
                LSurfaceGridFileIndex++
         )
         {
-          this [LGridCellIndex].GetSurfaceFile (
+          this [LGridCellIndex].SurfaceFiles [
                                   LSurfaceGridFileIndex
-                                  ).
+                                  ].
                                   ConstructTTMFromTriangleList ();
         }
       }

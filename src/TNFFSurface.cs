@@ -182,8 +182,8 @@ namespace SVxConverter.NFF
             {
                 TNFFSurface surface = TNFFSurface.Create(_FParent);
                 surface.Flags = StreamHelper.ReadByteFromStream(stream);
-                surface.ID = StreamHelper.ReadWordFromStream(stream);
-                surface.ReferenceSurfaceID = StreamHelper.ReadWordFromStream(stream);
+                surface.ID = (short)StreamHelper.ReadWordFromStream(stream);
+                surface.ReferenceSurfaceID = (short)StreamHelper.ReadWordFromStream(stream);
                 surface.Name = StreamHelper.ReadWideStringFromStream(stream);
                 Add(surface);
             }

@@ -417,11 +417,12 @@ namespace SVxConverter.NFF.Utils
         }
 
         /// <summary>
-        /// Converts an integer geocoordinate to a real geocoordinate. Returns no value when the integer cannot be converted.
+        /// Converts an integer geocoordinate to a real geocoordinate. Returns no value when the integer cannot be converted,
+        /// or is int.MaxValue, which ConvertRealOrdinateToIntegerOrdinate writes for a missing value.
         /// </summary>
         public static double? ConvertIntegerOrdinateToRealOrdinate(int Num)
         {
-            return Math.Abs((long)Num) <= (long)int.MaxValue ? new double?((double)Num / 10000.0) : new double?();
+            return Num != int.MaxValue && Math.Abs((long)Num) <= (long)int.MaxValue ? new double?((double)Num / 10000.0) : new double?();
         }
 
         /// <summary>

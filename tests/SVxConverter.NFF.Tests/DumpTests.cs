@@ -65,7 +65,7 @@ namespace SVxConverter.NFF.Tests
         public void SurfaceListsComeBackFromTheirStreamsAndAreDumped()
         {
             TNFFSiteBackgroundFile file = TNFFSiteBackgroundFile.Create(TNFFFileVersions.nffVersion1_6);
-            file.Surfaces.Add(TNFFSurface.Create(file, "Existing", 7, 0, 0));
+            file.Surfaces.Add(TNFFSurface.Create(file, "Existing", 7, -1, 0));
             file.Surfaces.Add(TNFFSurface.Create(file, "Design", -1, 7, 1));
             file.Surfaces.Add(TNFFSurface.Create(file, "Subgrade", -1, 8, 2));
             foreach (var (id, name, offset) in new[] { (1, "Base", -0.25), (2, "Top", 0.125) })

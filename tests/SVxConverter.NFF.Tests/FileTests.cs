@@ -136,6 +136,13 @@ namespace SVxConverter.NFF.Tests
             File.WriteAllText(fileName, "These are notes about the site, not an NFF file at all.");
 
             Assert.False(NFFFileHelper.Load(TNFFSVLPavingFile.Create(), fileName));
+
+            // Empty, and shorter than the header.
+            foreach (string text in new[] { "", "TRMINDEX" })
+            {
+                File.WriteAllText(fileName, text);
+                Assert.False(NFFFileHelper.Load(TNFFSVLPavingFile.Create(), fileName));
+            }
         }
     }
 }

@@ -107,17 +107,19 @@ namespace SVxConverter.NFF.Tests
         [Fact]
         public void CellSurfacesExportAsTTMFiles()
         {
-            var (_, loaded, _) = SavedTinFile();
+            // The saved file: each cell's TTM is built, and no cell gains a surface that it does not hold.
+            var (built, _, _) = SavedTinFile();
             string folder = NFFFileHelper.NewFolder();
-            var names = new List<string>();
 
-            loaded.Grids.SaveSurfacesAsTTMFiles(folder, name => { names.Add(name); return File.Create(name.Replace('\\', Path.DirectorySeparatorChar)); });
+            built.Grids.SaveSurfacesAsTTMFiles(folder, File.Create);
 
-            Assert.Equal(loaded.Grids.Select(cell => $"{folder}\\grid_{cell.GridIndexX}_{cell.GridIndexY}_1.ttm"), names);
-            foreach (TNFFGrid cell in loaded.Grids)
+            Assert.Equal(built.Grids.Select(cell => $"grid_{cell.GridIndexX}_{cell.GridIndexY}_1.ttm").Order(),
+                Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+            foreach (TNFFGrid cell in built.Grids)
             {
                 byte[] ttm = File.ReadAllBytes(Path.Combine(folder, $"grid_{cell.GridIndexX}_{cell.GridIndexY}_1.ttm"));
                 TBrimetoTINModel tin = cell.GetSurfaceFile(1).TTM;
+                Assert.NotEmpty(tin.Triangles);
                 Assert.Equal((tin.Vertices.Count, tin.Triangles.Count), (BitConverter.ToInt32(ttm, 0), BitConverter.ToInt32(ttm, 4)));
                 Assert.Equal(tin.Vertices[0].X, BitConverter.ToDouble(ttm, 8));
             }

@@ -206,6 +206,9 @@ namespace SVxConverter.NFF.Tests
                 new double?[] { 1.23456, -1.23456, null, double.NaN, 300000, -300000 }.Select(NFFUtils.ConvertRealOrdinateToIntegerOrdinate));
             Assert.Equal(1.2346, NFFUtils.ConvertIntegerOrdinateToRealOrdinate(12346));
             Assert.Null(NFFUtils.ConvertIntegerOrdinateToRealOrdinate(int.MinValue));
+            // int.MaxValue is what a missing value is written as.
+            Assert.Null(NFFUtils.ConvertIntegerOrdinateToRealOrdinate(int.MaxValue));
+            Assert.Equal(-214748.3647, NFFUtils.ConvertIntegerOrdinateToRealOrdinate(-int.MaxValue));
 
             foreach (TNFFFileVersions version in Enum.GetValues<TNFFFileVersions>().Where(v => v <= TNFFFileVersions.nffVersion1_6).Distinct())
             {
