@@ -714,10 +714,10 @@ namespace SVxConverter.NFF
                     AddEntity(lClockWise
                         ? TNFFLineworkArcEntity.Create(arcEntity.Colour, X1, Y1, lNewArcStartZ, X2, Y2, lNewArcEndZ,
                             lArcCenterX, lArcCenterY, lArcCenterZ, lClockWise,
-                            lArcFullCircle)
+                            false)
                         : TNFFLineworkArcEntity.Create(arcEntity.Colour, X2, Y2, lNewArcEndZ, X1, Y1, lNewArcStartZ,
                             lArcCenterX, lArcCenterY, lArcCenterZ, lClockWise,
-                            lArcFullCircle));
+                            false));
                 }
 
                 LineWorkGridFile.Entities.Last().Is3D = arcEntity.Is3D;

@@ -73,6 +73,23 @@ namespace SVxConverter.NFF.Utils
                 NFFUtils.Swap(ref aStartAngle, ref aEndAngle);
             }
 
+            // Equal angles are a whole circle. It runs a full turn from the first of its four
+            // extreme points that lies outside the rectangle, so that no section runs across its
+            // start. Where all four lie inside, so does the circle: one section from the start to itself.
+            if (aStartAngle == aEndAngle)
+            {
+                for (var lQuarter = 0; lQuarter < 4; lQuarter++)
+                {
+                    if (!InRange(CircleX(aCenterX, aRadiusX, lQuarter * Math.PI / 2),
+                            CircleY(aCenterY, aRadiusY, lQuarter * Math.PI / 2), aMinX, aMaxX, aMinY, aMaxY))
+                    {
+                        aStartAngle = lQuarter * Math.PI / 2;
+                        aEndAngle = aStartAngle + Math.PI * 2;
+                        break;
+                    }
+                }
+            }
+
             // Shifts both ends by a full turn so the start is non-negative while the sweep is
             // kept. An end still below the start then gets one more turn, so the sweep always runs
             // from start up to end.

@@ -100,6 +100,29 @@ namespace SVxConverter.NFF.Tests
         }
 
         [Fact]
+        public void CircleAcrossACellEdgeIsCutIntoArcs()
+        {
+            // The edge x = 100 cuts the circle about (95, 50) of radius 10 at 60 degrees either side of east.
+            foreach (TNFFLineWorkEntity circle in new TNFFLineWorkEntity[] { TNFFLineworkCircleEntity.Create(2, 95, 50, null, 10),
+                TNFFLineworkArcEntity.Create(2, 105, 50, null, 105, 50, null, 95, 50, 0, true, true) })
+            {
+                TNFFSVLPavingFile file = TNFFSVLPavingFile.Create();
+                Assert.True(file.Grids.GridCells(0, 0).AddLineworkEntity(circle));
+                Assert.True(file.Grids.GridCells(1, 0).AddLineworkEntity(circle));
+
+                var west = (TNFFLineworkArcEntity)Assert.Single(file.Grids.GridCells(0, 0).LineWorkGridFile.Entities);
+                var east = (TNFFLineworkArcEntity)Assert.Single(file.Grids.GridCells(1, 0).LineWorkGridFile.Entities);
+                foreach (var (arc, degrees) in new[] { (west, -240), (east, -120) })
+                {
+                    Assert.Equal((95.0, 50.0, false), (arc.CX, arc.CY, arc.SingleArcEdgePoint));
+                    Assert.Equal(degrees * Math.PI / 180, arc.IncludedAngle(), 6);
+                    Assert.Equal(new[] { 41.339746, 58.660254 }, new[] { arc.Y1, arc.Y2 }.Order().Select(y => Math.Round(y, 6)));
+                    Assert.Equal((100.0, 100.0), (Math.Round(arc.X1, 6), Math.Round(arc.X2, 6)));
+                }
+            }
+        }
+
+        [Fact]
         public void ArcAcrossACellEdgeIsCutInItsOriginalSenseWithItsHeights()
         {
             // Anticlockwise about (100, 10) from (140, 10) at height 10 over the top, (100, 50), to (60, 10) at height 20.
