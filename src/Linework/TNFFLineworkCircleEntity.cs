@@ -117,7 +117,7 @@ namespace SVxConverter.NFF.Linework
                 NFFUtils.WriteElevationToStream(stream, Z);
             }
 
-            if (IsCrossSloped)
+            if (IsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5)
             {
                 NFFUtils.WriteCrossSlopeInformationToStream(stream, LeftCrossSlope, RightCrossSlope);
             }

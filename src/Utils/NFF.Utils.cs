@@ -275,12 +275,11 @@ namespace SVxConverter.NFF.Utils
             double d, f, v;
 
             var x = CurveSegmentEndX - CurveSegmentStartX;
-            // When the X difference is close to zero, f is set to 0 rather than the
-            // PI/2-minus-atan2 azimuth of the chord. Alpha and Beta then come straight from the
-            // raw azimuths.
+            // When the X difference is close to zero, f is set to the chord's azimuth straight,
+            // 0 due north or PI due south, rather than the PI/2-minus-atan2 azimuth of the chord.
             if (Math.Abs(x) < 5.4E-20)
             {
-                f = 0;
+                f = CurveSegmentEndY < CurveSegmentStartY ? Math.PI : 0;
             }
             else
             {
@@ -325,11 +324,9 @@ namespace SVxConverter.NFF.Utils
                 NFFUtils.Swap(ref startAngle, ref endAngle);
             }
 
-            // Because NormalizeAngles takes the shorter way round, the result has magnitude at
-            // most PI*radius, and its sign depends on the order of the angles.
-            NormalizeAngles(ref startAngle, ref endAngle);
-
-            var answer = (endAngle - startAngle) * radius;
+            // The length in the given sense: with a clockwise arc's ends swapped, the sweep
+            // anticlockwise from start to end, 0 to 2 PI.
+            var answer = Mod2PI(endAngle - startAngle) * radius;
             return answer;
         }
 

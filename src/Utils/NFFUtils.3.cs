@@ -229,8 +229,14 @@ namespace SVxConverter.NFF.Utils
                         ActiveLine.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(ActiveLine, CurrentLine.X2, CurrentLine.Y2, null, null));
                     }
 
-                    // Search for the next line in the 2D index
-                    LastLine = NFFFindCoordinateIn2DIndex(Table, extType, min, max, TableSize, ActiveLine.Vertices.Last().X, ActiveLine.Vertices.Last().Y);
+                    // Search for the next line in the 2D index, at the polyline's last vertex, then at its first
+                    TNFFLineworkPolyLineVertexEntity EndVertex = ActiveLine.Vertices.Last();
+                    LastLine = NFFFindCoordinateIn2DIndex(Table, extType, min, max, TableSize, EndVertex.X, EndVertex.Y);
+                    if (LastLine is null)
+                    {
+                        EndVertex = ActiveLine.Vertices.First();
+                        LastLine = NFFFindCoordinateIn2DIndex(Table, extType, min, max, TableSize, EndVertex.X, EndVertex.Y);
+                    }
 
                     // If no match then we've reached the end of the polyline
                     if (LastLine is null)
@@ -244,11 +250,12 @@ namespace SVxConverter.NFF.Utils
                         CurrentLine = LastLine;
                         // Next line entity found...
 
-                        // Append the end of the line furthest from the last vertex
-                        if (Sqr(CurrentLine.X1 - ActiveLine.Vertices.Last().X) + Sqr(CurrentLine.Y1 - ActiveLine.Vertices.Last().Y) < Sqr(CurrentLine.X2 - ActiveLine.Vertices.Last().X) + Sqr(CurrentLine.Y2 - ActiveLine.Vertices.Last().Y))
-                            ActiveLine.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(ActiveLine, CurrentLine.X2, CurrentLine.Y2, null, null));
+                        // Add the end of the line furthest from the vertex it was found at, beyond that vertex
+                        int AtIndex = EndVertex == ActiveLine.Vertices.First() ? 0 : ActiveLine.Vertices.Count;
+                        if (Sqr(CurrentLine.X1 - EndVertex.X) + Sqr(CurrentLine.Y1 - EndVertex.Y) < Sqr(CurrentLine.X2 - EndVertex.X) + Sqr(CurrentLine.Y2 - EndVertex.Y))
+                            ActiveLine.Vertices.Insert(AtIndex, TNFFLineworkPolyLineVertexEntity.Create(ActiveLine, CurrentLine.X2, CurrentLine.Y2, null, null));
                         else
-                            ActiveLine.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(ActiveLine, CurrentLine.X1, CurrentLine.Y1, null, null));
+                            ActiveLine.Vertices.Insert(AtIndex, TNFFLineworkPolyLineVertexEntity.Create(ActiveLine, CurrentLine.X1, CurrentLine.Y1, null, null));
                     }
                 }
             }

@@ -169,7 +169,7 @@ namespace SVxConverter.NFF.Tests
             }
         }
 
-        // One entity of each type, with heights, a guidance ID and, from version 1.5 on, cross slopes.
+        // One entity of each type, with heights, a guidance ID and cross slopes where asked.
         private static TNFFLineWorkEntityList AllTypes(bool CrossSloped)
         {
             TNFFLineWorkEntityList list = TNFFLineWorkEntityList.Create();
@@ -228,11 +228,11 @@ namespace SVxConverter.NFF.Tests
         }
 
         [Theory]
-        [InlineData(TNFFFileVersions.nffVersion1_4, false)]
-        [InlineData(TNFFFileVersions.nffVersion1_6, true)]
-        public void EachTypeComesBackFromTheNFFForm(TNFFFileVersions version, bool crossSloped)
+        [InlineData(TNFFFileVersions.nffVersion1_4)]
+        [InlineData(TNFFFileVersions.nffVersion1_6)]
+        public void EachTypeComesBackFromTheNFFForm(TNFFFileVersions version)
         {
-            TNFFLineWorkEntityList entities = AllTypes(crossSloped);
+            TNFFLineWorkEntityList entities = AllTypes(true);
             MemoryStream stream = new MemoryStream();
             entities.SaveToNFFStream(stream, 1000, 2000, version);
             stream.Position = 0;
@@ -241,7 +241,8 @@ namespace SVxConverter.NFF.Tests
             loaded.LoadFromNFFStream(stream, (int)stream.Length, 1000, 2000, version);
 
             Assert.Equal(entities.Select(e => e.GetType()), loaded.Select(e => e.GetType()));
-            Assert.Equal(Dump(entities), Dump(loaded));
+            // Cross slopes are written from version 1.5 on.
+            Assert.Equal(Dump(AllTypes(version >= TNFFFileVersions.nffVersion1_5)), Dump(loaded));
         }
 
         [Fact]

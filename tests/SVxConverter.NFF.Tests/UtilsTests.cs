@@ -57,6 +57,16 @@ namespace SVxConverter.NFF.Tests
         }
 
         [Fact]
+        public void NFFCurveCoefficientsOfADueSouthChordAreThoseOfOneAHairOff()
+        {
+            foreach (double endX in new[] { 500, 500.0000001 })
+            {
+                NFFUtils.CalcNFFCurveCoefficients(500, 500, endX, 400, Math.PI - 0.1, Math.PI + 0.05, out double? alpha, out double? beta);
+                Assert.Equal((0.099833, -0.049979), (Math.Round(alpha.Value, 6), Math.Round(beta.Value, 6)));
+            }
+        }
+
+        [Fact]
         public void ArcsAndSmoothedSegmentsDecomposeToVerticesOnTheCurve()
         {
             var arc = new List<(double X, double Y, TDecompositionVertexLocation Location)>();
@@ -126,6 +136,16 @@ namespace SVxConverter.NFF.Tests
             if (polyLines[1][0] != (0, 0))
                 polyLines[1].Reverse();
             Assert.Equal(new[] { (0.0, 0.0), (10.0, 0.0), (10.0, 10.0), (20.0, 10.0) }, polyLines[1]);
+
+            // Listed in drawing order, each line starting where the one before it ends.
+            (double, double)[] chain = { (200, 100), (230, 110), (250, 140), (290, 150) };
+            entities = TNFFLineWorkEntityList.Create();
+            for (int i = 1; i < chain.Length; i++)
+                entities.Add(TNFFLineworkLineEntity.Create(1, chain[i - 1].Item1, chain[i - 1].Item2, null, chain[i].Item1, chain[i].Item2, null));
+            var joined = ((TNFFLineworkPolyLineEntity)Assert.Single(NFFUtils.NFFConvertLinesToPolyLines(entities))).Vertices.Select(v => (v.X, v.Y)).ToList();
+            if (joined[0] != chain[0])
+                joined.Reverse();
+            Assert.Equal(chain, joined);
         }
 
         [Fact]
@@ -160,6 +180,10 @@ namespace SVxConverter.NFF.Tests
             Assert.True(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 5, 0, 20, 0));
             Assert.False(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 0, 1, 10, 1));
             Assert.False(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 12, 0, 30, 0));
+
+            // From start to end in the given sense, beyond half a turn too.
+            Assert.Equal(new[] { 37.699, 37.699, 12.566 }, new[] { NFFUtils.ArcLength(8, Math.PI / 4, 7 * Math.PI / 4, false),
+                NFFUtils.ArcLength(8, 7 * Math.PI / 4, Math.PI / 4, true), NFFUtils.ArcLength(8, 3 * Math.PI / 4, Math.PI / 4, true) }.Select(l => Math.Round(l, 3)));
 
             // With x east and y north, a coordinate system whose bearings run clockwise.
             NFFUtils.arc_bounding_rectangle(-10, 0, 10, 0, 0, 0, true, true, out double xa, out double ya, out double xb, out double yb);
