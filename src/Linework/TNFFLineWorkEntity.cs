@@ -91,7 +91,6 @@ namespace SVxConverter.NFF.Linework
 
         // The type byte that TNFFLineWorkEntityList.LoadFromNFFStream reads: before version 1.5
         // the elevation, stationing and guidance ID flags share it, from 1.5 on a flags byte follows.
-        // There is no cross-slope flag before 1.5, so the entities write no cross slopes there.
         protected void SaveHeaderToNFFStream(Stream stream, TNFFFileVersions FileVersion)
         {
             if ((int)FileVersion < 5)
@@ -110,6 +109,12 @@ namespace SVxConverter.NFF.Linework
                 StreamHelper.WriteByteToStream(stream, (byte)FElementType);
                 StreamHelper.WriteByteToStream(stream, HeaderFlags);
             }
+        }
+
+        // Whether the NFF form holds cross slopes: there is no cross-slope flag before version 1.5.
+        protected bool WritesCrossSlopesToNFFStream(TNFFFileVersions FileVersion)
+        {
+            return IsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5;
         }
     }
 

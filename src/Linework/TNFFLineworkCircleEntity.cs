@@ -117,7 +117,7 @@ namespace SVxConverter.NFF.Linework
                 NFFUtils.WriteElevationToStream(stream, Z);
             }
 
-            if (IsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5)
+            if (WritesCrossSlopesToNFFStream(FileVersion))
             {
                 NFFUtils.WriteCrossSlopeInformationToStream(stream, LeftCrossSlope, RightCrossSlope);
             }

@@ -77,12 +77,12 @@ namespace SVxConverter.NFF.Linework
 			NFFUtils.WriteCoordToStream( stream, X1, Y1, OriginX, OriginY );
 			if ( Is3D )
 				NFFUtils.WriteElevationToStream( stream, Z1 );
-			if ( IsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5 )
+			if ( WritesCrossSlopesToNFFStream( FileVersion ) )
 				NFFUtils.WriteCrossSlopeInformationToStream( stream, StartLeftCrossSlope, StartRightCrossSlope );
 			NFFUtils.WriteCoordToStream( stream, X2, Y2, OriginX, OriginY );
 			if ( Is3D )
 				NFFUtils.WriteElevationToStream( stream, Z2 );
-			if ( IsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5 )
+			if ( WritesCrossSlopesToNFFStream( FileVersion ) )
 				NFFUtils.WriteCrossSlopeInformationToStream( stream, EndLeftCrossSlope, EndRightCrossSlope );
 		}
 

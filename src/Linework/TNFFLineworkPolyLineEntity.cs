@@ -118,7 +118,7 @@ namespace SVxConverter.NFF.Linework
                 NFFUtils.WriteCoordToStream(stream, Vertex.X, Vertex.Y, OriginX, OriginY);
                 if (Is3D)
                     NFFUtils.WriteElevationToStream(stream, Vertex.Z);
-                if (IsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5)
+                if (WritesCrossSlopesToNFFStream(FileVersion))
                     NFFUtils.WriteCrossSlopeInformationToStream(stream, Vertex.LeftCrossSlope, Vertex.RightCrossSlope);
             }
         }

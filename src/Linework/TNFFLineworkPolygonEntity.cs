@@ -104,7 +104,7 @@ namespace SVxConverter.NFF.Linework
                     NFFUtils.WriteCoordToStream(stream, vertex.X, vertex.Y, OriginX, OriginY);
                     if (localIs3D)
                         NFFUtils.WriteElevationToStream(stream, vertex.Z);
-                    if (localIsCrossSloped && FileVersion >= TNFFFileVersions.nffVersion1_5)
+                    if (WritesCrossSlopesToNFFStream(FileVersion))
                         NFFUtils.WriteCrossSlopeInformationToStream(stream, vertex.LeftCrossSlope, vertex.RightCrossSlope);
                     INdex++;
                 } while (INdex < Vertices.Count);
