@@ -80,11 +80,11 @@ namespace SVxConverter.NFF.Utils
             {
                 for (var lQuarter = 0; lQuarter < 4; lQuarter++)
                 {
-                    if (!InRange(CircleX(aCenterX, aRadiusX, lQuarter * Math.PI / 2),
-                            CircleY(aCenterY, aRadiusY, lQuarter * Math.PI / 2), aMinX, aMaxX, aMinY, aMaxY))
+                    var lAngle = lQuarter * Math.PI / 2;
+                    if (!InRange(CircleX(aCenterX, aRadiusX, lAngle), CircleY(aCenterY, aRadiusY, lAngle), aMinX, aMaxX, aMinY, aMaxY))
                     {
-                        aStartAngle = lQuarter * Math.PI / 2;
-                        aEndAngle = aStartAngle + Math.PI * 2;
+                        aStartAngle = lAngle;
+                        aEndAngle = lAngle + Math.PI * 2;
                         break;
                     }
                 }
