@@ -88,6 +88,11 @@ namespace SVxConverter.NFF.Utils
                         break;
                     }
                 }
+
+                if (aStartAngle == aEndAngle)
+                {
+                    return new List<TSection> { new TSection() { StartAngle = aStartAngle, EndAngle = aEndAngle } };
+                }
             }
 
             // Shifts both ends by a full turn so the start is non-negative while the sweep is
@@ -135,10 +140,11 @@ namespace SVxConverter.NFF.Utils
             var i = 0;
             // Sorted crossings pair up as (0,1), (2,3) and so on, each pair bounding a stretch of
             // arc inside the rectangle. An odd count leaves the last angle unpaired and dropped;
-            // fewer than two angles gives an empty list.
+            // fewer than two angles gives an empty list. A pair of equal angles is a point where
+            // the arc touches an edge, and bounds no section.
             while (i < (lRetValArr.Count() - 1))
             {
-                if (!NFFUtils.IsOdd(i))
+                if (!NFFUtils.IsOdd(i) && lRetValArr[i] != lRetValArr[i + 1])
                 {
                     if (aClockwise)
                     {

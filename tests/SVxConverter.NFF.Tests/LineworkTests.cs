@@ -123,6 +123,19 @@ namespace SVxConverter.NFF.Tests
         }
 
         [Fact]
+        public void CircleThatTouchesTheCellEdgesIsHeldOnceByThatCellAlone()
+        {
+            TNFFLineworkCircleEntity circle = TNFFLineworkCircleEntity.Create(2, 50, 50, null, 50);
+            Assert.True(File.Grids.GridCells(0, 0).AddLineworkEntity(circle));
+            Assert.IsType<TNFFLineworkCircleEntity>(Assert.Single(Cell(0, 0)));
+            foreach (var (x, y) in new[] { (1, 0), (-1, 0), (0, 1), (0, -1) })
+            {
+                Assert.False(File.Grids.GridCells(x, y).AddLineworkEntity(circle));
+                Assert.Empty(Cell(x, y));
+            }
+        }
+
+        [Fact]
         public void ArcAcrossACellEdgeIsCutInItsOriginalSenseWithItsHeights()
         {
             // Anticlockwise about (100, 10) from (140, 10) at height 10 over the top, (100, 50), to (60, 10) at height 20.
