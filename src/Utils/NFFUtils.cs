@@ -206,9 +206,9 @@ namespace SVxConverter.NFF.Utils
             double height1 = Math.Abs(maxY1 - minY1);
             double width2 = Math.Abs(maxX2 - minX2);
             double height2 = Math.Abs(maxY2 - minY2);
-            if (minX1 >= minX2 + width2 || minX2 >= minX1 + width1 || maxX1 >= minY2 + height2)
+            if (minX1 >= minX2 + width2 || minX2 >= minX1 + width1 || minY1 >= minY2 + height2)
                 return false;
-            return maxY2 < maxY1 + height1;
+            return minY2 < minY1 + height1;
         }
 
         private static void FillSVOToNFFColourMap()

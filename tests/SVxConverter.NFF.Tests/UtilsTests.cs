@@ -181,6 +181,10 @@ namespace SVxConverter.NFF.Tests
             Assert.False(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 0, 1, 10, 1));
             Assert.False(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 12, 0, 30, 0));
 
+            // A rectangle inside another overlaps it; one above another, side by side in X, does not.
+            Assert.True(NFFUtils.BoundsOverlap(0, 0, 10, 10, 2, 2, 4, 4));
+            Assert.False(NFFUtils.BoundsOverlap(0, 0, 5, 10, 0, 12, 5, 13));
+
             // From start to end in the given sense, beyond half a turn too.
             Assert.Equal(new[] { 37.699, 37.699, 12.566 }, new[] { NFFUtils.ArcLength(8, Math.PI / 4, 7 * Math.PI / 4, false),
                 NFFUtils.ArcLength(8, 7 * Math.PI / 4, Math.PI / 4, true), NFFUtils.ArcLength(8, 3 * Math.PI / 4, Math.PI / 4, true) }.Select(l => Math.Round(l, 3)));
