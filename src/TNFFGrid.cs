@@ -399,7 +399,8 @@ namespace SVxConverter.NFF
 
                     if (ClipLineToGridWithZ(lineEntity.X1, lineEntity.Y1, lineEntity.X2, lineEntity.Y2, lineEntity.Z1, lineEntity.Z2, out double c1, out double c2, out double c3, out double c4, out double? cZ1, out double? cZ2, out bool lineIsZeroLength))
                     {
-                        if (!lineIsZeroLength)
+                        // A line that only touches the cell is clipped to a point there: its piece has no length.
+                        if (NFFUtils.HyPot(c3 - c1, c4 - c2) >= 0.001)
                         {
                             result = true;
                             AddEntity(TNFFLineworkLineEntity.Create(lineEntity.Colour, c1, c2, cZ1, c3, c4, cZ2));
@@ -452,7 +453,8 @@ namespace SVxConverter.NFF
                                                       out double Y2,
                                                       out double? Z1,
                                                       out double? Z2,
-                                                      out bool ZeroLengthLine))
+                                                      out bool ZeroLengthLine)
+                            && (mNewPolyLine != null || NFFUtils.HyPot(X2 - X1, Y2 - Y1) >= 0.001))
                         {
                             if (mNewPolyLine == null)
                             {
@@ -520,7 +522,8 @@ namespace SVxConverter.NFF
                                                       out double Y2,
                                                       out double? Z1,
                                                       out double? Z2,
-                                                      out bool ZeroLengthLine))
+                                                      out bool ZeroLengthLine)
+                            && (mNewSmoothedPolyLine != null || NFFUtils.HyPot(X2 - X1, Y2 - Y1) >= 0.001))
                         {
                             if (mNewSmoothedPolyLine == null)
                             {

@@ -32,7 +32,7 @@ namespace SVxConverter.NFF
     )
     {
       return
-        (Math.Abs (AGridIndexX) * 1000 + Math.Abs (AGridIndexY)) % GridCellBucketCount;
+        (int) ((Math.Abs ((long) AGridIndexX) * 1000 + Math.Abs ((long) AGridIndexY)) % GridCellBucketCount);
     }
 
     internal TNFFGrid FindOrCreateGrid (
