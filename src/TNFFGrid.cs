@@ -400,7 +400,7 @@ namespace SVxConverter.NFF
                     if (ClipLineToGridWithZ(lineEntity.X1, lineEntity.Y1, lineEntity.X2, lineEntity.Y2, lineEntity.Z1, lineEntity.Z2, out double c1, out double c2, out double c3, out double c4, out double? cZ1, out double? cZ2, out bool lineIsZeroLength))
                     {
                         // A line that only touches the cell is clipped to a point there: its piece has no length.
-                        if (NFFUtils.HyPot(c3 - c1, c4 - c2) >= 0.001)
+                        if (PointsDiffer(c1, c2, null, c3, c4, null))
                         {
                             result = true;
                             AddEntity(TNFFLineworkLineEntity.Create(lineEntity.Colour, c1, c2, cZ1, c3, c4, cZ2));
@@ -454,7 +454,7 @@ namespace SVxConverter.NFF
                                                       out double? Z1,
                                                       out double? Z2,
                                                       out bool ZeroLengthLine)
-                            && (mNewPolyLine != null || NFFUtils.HyPot(X2 - X1, Y2 - Y1) >= 0.001))
+                            && (mNewPolyLine != null || PointsDiffer(X1, Y1, Z1, X2, Y2, Z2)))
                         {
                             if (mNewPolyLine == null)
                             {
@@ -523,7 +523,7 @@ namespace SVxConverter.NFF
                                                       out double? Z1,
                                                       out double? Z2,
                                                       out bool ZeroLengthLine)
-                            && (mNewSmoothedPolyLine != null || NFFUtils.HyPot(X2 - X1, Y2 - Y1) >= 0.001))
+                            && (mNewSmoothedPolyLine != null || PointsDiffer(X1, Y1, Z1, X2, Y2, Z2)))
                         {
                             if (mNewSmoothedPolyLine == null)
                             {
