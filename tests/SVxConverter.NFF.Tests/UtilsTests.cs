@@ -181,7 +181,7 @@ namespace SVxConverter.NFF.Tests
             Assert.False(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 0, 1, 10, 1));
             Assert.False(NFFUtils.LinesAreCoincidentAndOverlap(0, 0, 10, 0, 12, 0, 30, 0));
 
-            // A rectangle inside another overlaps it; one above another, side by side in X, does not.
+            // A rectangle inside another overlaps it; one above another, over the same X range, does not.
             Assert.True(NFFUtils.BoundsOverlap(0, 0, 10, 10, 2, 2, 4, 4));
             Assert.False(NFFUtils.BoundsOverlap(0, 0, 5, 10, 0, 12, 5, 13));
 
