@@ -535,7 +535,7 @@ namespace SVxConverter.NFF
 
                             if (mNewSmoothedPolyLine.VertexCount() == 0 || PointsDiffer(mNewSmoothedPolyLine.Vertices.Last().X, mNewSmoothedPolyLine.Vertices.Last().Y, mNewSmoothedPolyLine.Vertices.Last().Z, X1, Y1, Z1))
                             {
-                                mNewSmoothedPolyLine.Vertices.Add(TNFFLineworkSmoothedPolyLineVertexEntity.Create(mNewSmoothedPolyLine, X1, Y1, Z1));
+                                AddSmoothedVertex(mNewSmoothedPolyLine, i > 0 ? mSmoothedPolyLine.Vertices[ i - 1 ] : null, p2s, X1, Y1, Z1);
                             }
 
                             if ((i == mVCs - 1)
@@ -546,7 +546,7 @@ namespace SVxConverter.NFF
                                 {
                                     if (PointsDiffer(mNewSmoothedPolyLine.Vertices.Last().X, mNewSmoothedPolyLine.Vertices.Last().Y, mNewSmoothedPolyLine.Vertices.Last().Z, X2, Y2, Z2))
                                     {
-                                        mNewSmoothedPolyLine.Vertices.Add(TNFFLineworkSmoothedPolyLineVertexEntity.Create(mNewSmoothedPolyLine, X2, Y2, Z2));
+                                        AddSmoothedVertex(mNewSmoothedPolyLine, p2s, p3s, X2, Y2, Z2);
                                     }
                                 }
                                 mNewSmoothedPolyLine = null;
@@ -742,6 +742,21 @@ namespace SVxConverter.NFF
                 return Math.Abs(z2.Value - z1.Value) > 0.001;
             }
             return false;
+        }
+
+        // A vertex's Alpha and Beta shape the segment that ends at it: a clipped piece keeps them where
+        // that whole segment, from SegmentStart to SegmentEnd, runs from the piece's last vertex to this one.
+        private void AddSmoothedVertex( TNFFLineworkSmoothedPolyLineEntity polyLine, TNFFLineworkSmoothedPolyLineVertexEntity SegmentStart, TNFFLineworkSmoothedPolyLineVertexEntity SegmentEnd, double X, double Y, double? Z )
+        {
+            TNFFLineworkSmoothedPolyLineVertexEntity vertex = TNFFLineworkSmoothedPolyLineVertexEntity.Create(polyLine, X, Y, Z);
+            if (SegmentStart != null && polyLine.VertexCount() > 0
+                && !PointsDiffer(polyLine.Vertices.Last().X, polyLine.Vertices.Last().Y, polyLine.Vertices.Last().Z, SegmentStart.X, SegmentStart.Y, SegmentStart.Z)
+                && !PointsDiffer(X, Y, Z, SegmentEnd.X, SegmentEnd.Y, SegmentEnd.Z))
+            {
+                vertex.Alpha = SegmentEnd.Alpha;
+                vertex.Beta = SegmentEnd.Beta;
+            }
+            polyLine.Vertices.Add(vertex);
         }
 
         private void AddEntity( TNFFLineWorkEntity entity )

@@ -69,6 +69,7 @@ namespace SVxConverter.NFF.Tests
                 polyLine.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(polyLine, points[i, 0], points[i, 1], points[i, 2]));
                 polygon.Vertices.Add(TNFFLineworkPolyLineVertexEntity.Create(polygon, points[i, 0], points[i, 1], points[i, 2]));
                 smoothed.Vertices.Add(TNFFLineworkSmoothedPolyLineVertexEntity.Create(smoothed, points[i, 0], points[i, 1], points[i, 2]));
+                smoothed.Vertices[i].Alpha = smoothed.Vertices[i].Beta = i / 10.0;
             }
 
             foreach (TNFFLineWorkEntity entity in new TNFFLineWorkEntity[] { polyLine, polygon, smoothed })
@@ -84,6 +85,12 @@ namespace SVxConverter.NFF.Tests
                 Assert.Equal(new (double, double, double?)[] { (20, 50, 1), (80, 50, 2), (100, 55, 2.5) }, Points(first));
                 Assert.Equal(new (double, double, double?)[] { (100, 55, 2.5), (120, 60, 3), (180, 60, 4) }, Points(second));
                 Assert.True(first.Is3D && second.Is3D);
+                // A vertex keeps the smoothing of a whole segment that ends at it; a segment cut at the edge has none.
+                if (entity == smoothed)
+                {
+                    Assert.Equal(new double?[] { null, 0.1, null }, ((TNFFLineworkSmoothedPolyLineEntity)first).Vertices.Select(v => v.Alpha));
+                    Assert.Equal(new double?[] { null, null, 0.3 }, ((TNFFLineworkSmoothedPolyLineEntity)second).Vertices.Select(v => v.Beta));
+                }
             }
         }
 
