@@ -152,7 +152,8 @@ namespace SVxConverter.NFF
             }
             catch (Exception)
             {
-                //Just handle any intents
+                //A directory cut short or corrupt fails the load, not leaves streams out of it
+                throw;
             }
 
             //Ensure streams are sorted first.
