@@ -692,22 +692,22 @@ namespace SVxConverter.NFF
                             double lX1, lY1, lX2, lY2;
                             double lZ, lZ2;
 
-                            NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out lX1, out lY1, Math.PI / 2 - (lSections[ i ].StartAngle + (lSegment * lI)), lArcRadius);
-                            NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out lX2, out lY2, Math.PI / 2 - (lSections[ i ].StartAngle + ((lSegment + 1) * lI)), lArcRadius);
+                            NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out lY1, out lX1, Math.PI / 2 - (lSections[ i ].StartAngle + (lSegment * lI)), lArcRadius);
+                            NFFUtils.ComputePolarPoint(lArcCenterY, lArcCenterX, out lY2, out lX2, Math.PI / 2 - (lSections[ i ].StartAngle + ((lSegment + 1) * lI)), lArcRadius);
                             lZ = lNewArcStartZ + (((lSegment * lI) / lIncAngle) * (lNewArcEndZ - lNewArcStartZ));
                             lZ2 = lNewArcStartZ + ((((lSegment + 1) * lI) / lIncAngle) * (lNewArcEndZ - lNewArcStartZ));
 
                             if (lSegment == 0)
                             {
-                                AddEntity(TNFFLineworkLineEntity.Create(arcEntity.Colour, X1, Y1, lNewArcStartZ, lY2, lX2, lZ2));
+                                AddEntity(TNFFLineworkLineEntity.Create(arcEntity.Colour, X1, Y1, lNewArcStartZ, lX2, lY2, lZ2));
                             }
                             else if (lSegment == (lNumSegs - 1))
                             {
-                                AddEntity(TNFFLineworkLineEntity.Create(arcEntity.Colour, lY1, lX1, lZ, X2, Y2, lNewArcEndZ));
+                                AddEntity(TNFFLineworkLineEntity.Create(arcEntity.Colour, lX1, lY1, lZ, X2, Y2, lNewArcEndZ));
                             }
                             else
                             {
-                                AddEntity(TNFFLineworkLineEntity.Create(arcEntity.Colour, lY1, lX1, lZ, lY2, lX2, lZ2));
+                                AddEntity(TNFFLineworkLineEntity.Create(arcEntity.Colour, lX1, lY1, lZ, lX2, lY2, lZ2));
                             }
                         }
                     }

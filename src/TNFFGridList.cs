@@ -209,10 +209,10 @@ namespace SVxConverter.NFF
 
   //protected
     private  bool  GetGridIndex (
-      ref  string  SettingsName
+      ref  string  AFileName
     )
     {
-      if  (SettingsName.Length == 0)
+      if  (AFileName.Length == 0)
       {
         return
           false;
@@ -221,25 +221,25 @@ namespace SVxConverter.NFF
 
       var
       //local
-        LCaseSensitiveName
+        LUpperCaseName
                           =
                System.IO.Path.GetFileName (
-                 SettingsName
+                 AFileName
                  ).
                  ToUpperInvariant ();
 
-      SettingsName      =
-        LCaseSensitiveName;
+      AFileName      =
+        LUpperCaseName;
 
       var
       //local
         LSurfaceGridFileExtension
                           =
             System.IO.Path.GetExtension (
-              SettingsName
+              AFileName
               );
 
-      if  (SettingsName == (TNFFFile._DATA_FILE_NAME_S_.ToUpperInvariant () + TNFFFile._TTM_FILE_NAME_G_))
+      if  (AFileName == (TNFFFile._DATA_FILE_NAME_S_.ToUpperInvariant () + TNFFFile._TTM_FILE_NAME_G_))
       {
         return
           false;
@@ -259,7 +259,7 @@ namespace SVxConverter.NFF
 
       if  (
         TNFFFile._DATA_FILE_NAME_PREFIXES_.IndexOf (
-          SettingsName [0]
+          AFileName [0]
           ) < 0
       )
       {
@@ -268,9 +268,9 @@ namespace SVxConverter.NFF
       }
       //if
 
-      SettingsName  =
+      AFileName  =
         System.IO.Path.GetFileNameWithoutExtension (
-          SettingsName
+          AFileName
           );
 
       return
@@ -278,11 +278,11 @@ namespace SVxConverter.NFF
     }
 
     private bool GetGridIndexValue (
-      ref  string  SettingsName,
+      ref  string  AFileName,
         out int    AGridIndexValue
     )
     {
-      if  (string.IsNullOrEmpty (SettingsName))
+      if  (string.IsNullOrEmpty (AFileName))
       {
         AGridIndexValue
           =  int.MaxValue;
@@ -294,7 +294,7 @@ namespace SVxConverter.NFF
       var
       //local 
         LXDelimiterPosition
-          =  SettingsName.IndexOf ('X');
+          =  AFileName.IndexOf ('X');
 
       try
       {
@@ -303,14 +303,14 @@ namespace SVxConverter.NFF
           AGridIndexValue
             =
               int.Parse (
-                SettingsName.Substring (
+                AFileName.Substring (
                   0,
                   LXDelimiterPosition
                   )
                 );
 
-          SettingsName
-            =  SettingsName.Substring (1 + LXDelimiterPosition);
+          AFileName
+            =  AFileName.Substring (1 + LXDelimiterPosition);
 
           return
             true;
@@ -320,10 +320,10 @@ namespace SVxConverter.NFF
           AGridIndexValue
             =
               int.Parse (
-                SettingsName
+                AFileName
                 );
 
-          SettingsName
+          AFileName
             =  string.Empty;
 
           return
@@ -595,9 +595,9 @@ namespace SVxConverter.NFF
 
       ATextStream.Indent ();
 
-      foreach  (var  LGridList  in this)
+      foreach  (var  LGrid  in this)
       {
-        LGridList.DumpToText (
+        LGrid.DumpToText (
           ATextStream
           );
       }

@@ -75,18 +75,18 @@ namespace SVxConverter.NFF {
                 out double edgeEndX, out double edgeEndY);
             for (int I = 0; I < triangleList.Count; I++) {
                 TTTMTriangle triangle = triangleList[I];
-                bool crossAMGA = false;
+                bool crossesEdge = false;
                 for (int J = 0; J < 3; J++) {
                     TTriVertex vertexStart = triangle.GetVertex(J);
                     TTriVertex vertexEnd = triangle.GetVertex((J + 1) % 3);
                     if (NFFUtils.LinesIntersect(edgeStartX, edgeStartY, edgeEndX, edgeEndY,
                             vertexStart.X, vertexStart.Y, vertexEnd.X, vertexEnd.Y,
-                            out double t, out double u, true, out bool valid)) {
-                        crossAMGA = true;
+                            out double intersectionX, out double intersectionY, true, out bool colinear)) {
+                        crossesEdge = true;
                         break;
                     }
                 }
-                if (crossAMGA) {
+                if (crossesEdge) {
                     facesIntersectingEdge[count] = (UInt16) I;
                     count++;
                 }
@@ -361,7 +361,7 @@ namespace SVxConverter.NFF {
             TTM.BuildTriangleLinks();
         }
 
-        internal override void DumpToTextImplementation(TTextDumpStream ADumpStream, int indent, int format) {
+        internal override void DumpToTextImplementation(TTextDumpStream ADumpStream, int xOffset, int yOffset) {
             ADumpStream.WriteLine("{0}: \"{1}\"", GetType().Name, FCellName);
             ADumpStream.Indent();
 

@@ -191,9 +191,9 @@ namespace SVxConverter.NFF
                 return this[0];
             }
 
-            if (this.Any(dr => (String.Compare(dr.Name, lname, StringComparison.Ordinal) == 0)))
+            if (this.Any(info => (String.Compare(info.Name, lname, StringComparison.Ordinal) == 0)))
             {
-                return this.FirstOrDefault(dr => (dr.Name == lname));
+                return this.FirstOrDefault(info => (info.Name == lname));
             }
             return null;
         }

@@ -19,7 +19,7 @@ namespace SVxConverter.NFF
         {
             return new TNFFSurface
                     {
-                        sl = AOwner,
+                        _Owner = AOwner,
                         Name = String.Empty,
                         ID = -1,
                         ReferenceSurfaceID = -1,
@@ -54,7 +54,7 @@ namespace SVxConverter.NFF
         /// <summary>
         /// Internal reference to the owner of the object.
         /// </summary>
-        private TNFFFile sl;
+        private TNFFFile _Owner;
 
         /// <summary>
         /// Field backing Name.
@@ -146,7 +146,7 @@ namespace SVxConverter.NFF
         {
             string line = String.Format("{0} :: ID = {1}; RSID = {2} :: Name = {3}", GetType().Name, ID, ReferenceSurfaceID, Name);
 
-            if (sl.FileVersion >= TNFFFileVersions.nffVersion32)
+            if (_Owner.FileVersion >= TNFFFileVersions.nffVersion32)
             {
                 line += String.Format("; Flags = {0}", Flags);
             }
@@ -200,7 +200,7 @@ namespace SVxConverter.NFF
 
         public TNFFSurface Locate(string AName)
         {
-            return this.FirstOrDefault(dz => (String.Compare(AName, dz.Name, StringComparison.OrdinalIgnoreCase) == 0));
+            return this.FirstOrDefault(surface => (String.Compare(AName, surface.Name, StringComparison.OrdinalIgnoreCase) == 0));
         }
 
         public void Add(TNFFSurface surface)

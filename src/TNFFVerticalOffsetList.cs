@@ -46,7 +46,7 @@ namespace SVxConverter.NFF
 
 		public TNFFNamedVerticalOffset Locate(string AName)
 		{
-			return this.FirstOrDefault(eb => (string.Compare(eb.Name, AName, StringComparison.OrdinalIgnoreCase) == 0));
+			return this.FirstOrDefault(offset => (string.Compare(offset.Name, AName, StringComparison.OrdinalIgnoreCase) == 0));
 		}
 
 		public void SaveToStream(Stream stream)

@@ -97,43 +97,43 @@ namespace SVxConverter.NFF.Linework
 				{
 					return;
 				}
-				bool hasFlag4;
-				bool hasFlag2;
-				bool hasFlag1;
-				bool hasFlag8;
+				bool hasGuidanceID;
+				bool hasStationing;
+				bool hasElevation;
+				bool hasCrossSlope;
 				if ((int)FileVersion >= 5)
 				{
 					byte flagsByte = StreamHelper.ReadByteFromStream(stream);
-					hasFlag4 = ((flagsByte & 4) != 0);
-					hasFlag2 = (flagsByte & 2) != 0;
-					hasFlag1 = (flagsByte & 1) != 0;
-					hasFlag8 = (flagsByte & 8) != 0;
+					hasGuidanceID = ((flagsByte & 4) != 0);
+					hasStationing = (flagsByte & 2) != 0;
+					hasElevation = (flagsByte & 1) != 0;
+					hasCrossSlope = (flagsByte & 8) != 0;
 				}
 				else
 				{
-					hasFlag4 = ((headerByte & 128) != 0);
-					hasFlag2 = (headerByte & 64) != 0;
-					hasFlag1 = (headerByte & 32) != 0;
-					hasFlag8 = false;
+					hasGuidanceID = ((headerByte & 128) != 0);
+					hasStationing = (headerByte & 64) != 0;
+					hasElevation = (headerByte & 32) != 0;
+					hasCrossSlope = false;
 				}
 				TNFFLineWorkEntity entity = NFFUtils.CreateLineworkEntity(elementType);
-				if (hasFlag4)
+				if (hasGuidanceID)
 				{
 					entity.HeaderFlags |= 4;
 				}
-				if (hasFlag2)
+				if (hasStationing)
 				{
 					entity.HeaderFlags |= 2;
 				}
-				if (hasFlag1)
+				if (hasElevation)
 				{
 					entity.HeaderFlags |= 1;
 				}
-				if (hasFlag8)
+				if (hasCrossSlope)
 				{
 					entity.HeaderFlags |= 8;
 				}
-				entity.LoadFromNFFStream(stream, OriginX, OriginY, hasFlag4, FileVersion);
+				entity.LoadFromNFFStream(stream, OriginX, OriginY, hasGuidanceID, FileVersion);
 				Add(entity);
 			}
 		}

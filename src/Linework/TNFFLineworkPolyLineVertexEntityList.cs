@@ -6,11 +6,11 @@ namespace SVxConverter.NFF.Linework
 	{
 	public class TNFFLineworkPolyLineVertexEntityList : List<TNFFLineworkPolyLineVertexEntity>
 		{
-		private TNFFLineWorkEntity tl;
+		private TNFFLineWorkEntity FParent;
 		public TNFFLineWorkEntity Parent
 			{
-			get	=> tl;
-			set	=> tl = value;
+			get	=> FParent;
+			set	=> FParent = value;
 			}
 		public TNFFLineworkPolyLineVertexEntity Items(int Index)
 			{

@@ -36,7 +36,7 @@ namespace SVxConverter.NFF.Linework
         public override void DumpToText(TTextDumpStream stream, double OriginX, double OriginY)
         {
             TNFFBoundingBox BoundingBox = new TNFFBoundingBox();
-            int INdex = 0;
+            int Index = 0;
             TNFFLineworkPolyLineVertexEntity Vertex = null;
             bool localIs3D = Is3D;
             bool localIsCrossSloped = IsCrossSloped;
@@ -53,19 +53,19 @@ namespace SVxConverter.NFF.Linework
                 BoundingBox = this.BoundingBox();
                 stream.WriteRect(BoundingBox.MinX, BoundingBox.MinY, BoundingBox.MaxX, BoundingBox.MaxY, OriginX, OriginY);
                 stream.WriteLine(string.Format(NFFStrConsts.SCountSFmt, Vertices.Count));
-                INdex = 0;
-                if (INdex < Vertices.Count)
+                Index = 0;
+                if (Index < Vertices.Count)
                 {
                     do
                     {
-                        Vertex = Vertices[INdex];
+                        Vertex = Vertices[Index];
                         stream.WriteCoord(Vertex.X, Vertex.Y, OriginX, OriginY);
                         if (localIs3D)
                             stream.WriteElevation(Vertex.Z);
                         if (localIsCrossSloped)
                             stream.WriteCrossSlopeInformation(Vertex.LeftCrossSlope, Vertex.RightCrossSlope);
-                        INdex++;
-                    } while (INdex < Vertices.Count);
+                        Index++;
+                    } while (Index < Vertices.Count);
                 }
             }
             finally
@@ -77,7 +77,7 @@ namespace SVxConverter.NFF.Linework
         public override void SaveToNFFStream(Stream stream, double OriginX, double OriginY, TNFFFileVersions FileVersion)
         {
             TNFFBoundingBox boundingBox = new TNFFBoundingBox();
-            int INdex = 0;
+            int Index = 0;
             TNFFLineworkPolyLineVertexEntity vertex = null;
             bool localIs3D = Is3D;
             bool localIsCrossSloped = IsCrossSloped;
@@ -95,19 +95,19 @@ namespace SVxConverter.NFF.Linework
             boundingBox = BoundingBox();
             NFFUtils.WriteRectToStream(stream, boundingBox.MinX, boundingBox.MinY, boundingBox.MaxX, boundingBox.MaxY, OriginX, OriginY);
             StreamHelper.WriteWordToStream(stream, (ushort)Vertices.Count);
-            INdex = 0;
-            if (INdex < Vertices.Count)
+            Index = 0;
+            if (Index < Vertices.Count)
             {
                 do
                 {
-                    vertex = Vertices[INdex];
+                    vertex = Vertices[Index];
                     NFFUtils.WriteCoordToStream(stream, vertex.X, vertex.Y, OriginX, OriginY);
                     if (localIs3D)
                         NFFUtils.WriteElevationToStream(stream, vertex.Z);
                     if (WritesCrossSlopesToNFFStream(FileVersion))
                         NFFUtils.WriteCrossSlopeInformationToStream(stream, vertex.LeftCrossSlope, vertex.RightCrossSlope);
-                    INdex++;
-                } while (INdex < Vertices.Count);
+                    Index++;
+                } while (Index < Vertices.Count);
             }
         }
 
@@ -117,7 +117,7 @@ namespace SVxConverter.NFF.Linework
             double AX, AY;
             double MinX, MinY, MaxX, MaxY;
             double? AZ, LeftCrossSlope, RightCrossSlope;
-            int INdex;
+            int Index;
             if (HasGuidanceID)
             {
                 GuidanceID = StreamHelper.ReadWordFromStream(stream);
@@ -128,8 +128,8 @@ namespace SVxConverter.NFF.Linework
             EntityFlags = StreamHelper.ReadByteFromStream(stream);
             NFFUtils.ReadRectFromStream(stream, out MinX, out MinY, out MaxX, out MaxY, OriginX, OriginY);
             VertexCount = StreamHelper.ReadWordFromStream(stream);
-            INdex = 0;
-            if (INdex < VertexCount)
+            Index = 0;
+            if (Index < VertexCount)
             {
                 do
                 {
@@ -149,8 +149,8 @@ namespace SVxConverter.NFF.Linework
                     Vertices.Last().LeftCrossSlope = LeftCrossSlope;
                     Vertices.Last().RightCrossSlope = RightCrossSlope;
                     Vertices.Last().Parent = this;
-                    INdex++;
-                } while (INdex < VertexCount);
+                    Index++;
+                } while (Index < VertexCount);
             }
         }
 
@@ -166,21 +166,21 @@ namespace SVxConverter.NFF.Linework
             FFillColour = StreamHelper.ReadIntegerFromStream(stream);
         }
 
-        private int PolygonOrientation(TNFFLineworkPolygonEntity kp)
+        private int PolygonOrientation(TNFFLineworkPolygonEntity Polygon)
         {
             int a = 0, b = 0, i = 0;
             double d = 0.0;
             byte flag = 0;
-            int count = kp.Vertices.Count - 1;
+            int count = Polygon.Vertices.Count - 1;
             i = 0;
-            if (i < kp.Vertices.Count)
+            if (i < Polygon.Vertices.Count)
             {
                 do
                 {
                     a = (i + 1) % count;
                     b = (i + 2) % count;
-                    d = (kp.Vertices[a].X - kp.Vertices[i].X) * (kp.Vertices[b].Y - kp.Vertices[a].Y);
-                    d -= (kp.Vertices[a].Y - kp.Vertices[i].Y) * (kp.Vertices[b].X - kp.Vertices[a].X);
+                    d = (Polygon.Vertices[a].X - Polygon.Vertices[i].X) * (Polygon.Vertices[b].Y - Polygon.Vertices[a].Y);
+                    d -= (Polygon.Vertices[a].Y - Polygon.Vertices[i].Y) * (Polygon.Vertices[b].X - Polygon.Vertices[a].X);
                     if (d < 0.0)
                         flag |= 1;
                     else if (d > 0.0)
@@ -188,7 +188,7 @@ namespace SVxConverter.NFF.Linework
                     if (flag == 3)
                         return kPolygonConcave;
                     i++;
-                } while (i < kp.Vertices.Count);
+                } while (i < Polygon.Vertices.Count);
             }
             if (flag != 0)
                 return kPolygonConvex;
@@ -196,7 +196,7 @@ namespace SVxConverter.NFF.Linework
                 return kPolygonDegenerate;
         }
 
-        private bool PolygonNeedsReversal(TNFFLineworkPolygonEntity kq)
+        private bool PolygonNeedsReversal(TNFFLineworkPolygonEntity Polygon)
         {
             int pol;
             double Area = 0;
@@ -205,9 +205,9 @@ namespace SVxConverter.NFF.Linework
             int count;
             bool IsConvex = false;
             bool IsConcave = false;
-            if (kq.Vertices.Count >= 3)
+            if (Polygon.Vertices.Count >= 3)
             {
-                pol = PolygonOrientation(kq);
+                pol = PolygonOrientation(Polygon);
                 switch (pol)
                 {
                     case kPolygonConcave:
@@ -219,23 +219,23 @@ namespace SVxConverter.NFF.Linework
                 }
                 if (IsConvex)
                 {
-                    X0 = kq.Vertices[0].X;
-                    X1 = kq.Vertices[1].X;
-                    X2 = kq.Vertices[2].X;
-                    Y0 = kq.Vertices[0].Y;
-                    Y1 = kq.Vertices[1].Y;
-                    Y2 = kq.Vertices[2].Y;
+                    X0 = Polygon.Vertices[0].X;
+                    X1 = Polygon.Vertices[1].X;
+                    X2 = Polygon.Vertices[2].X;
+                    Y0 = Polygon.Vertices[0].Y;
+                    Y1 = Polygon.Vertices[1].Y;
+                    Y2 = Polygon.Vertices[2].Y;
                     if ((X0 - X1) * (Y2 - Y1) - (Y0 - Y1) * (X2 - X1) >= 0.0)
                         return true;
                 }
                 else if (IsConcave)
                 {
-                    count = kq.Vertices.Count;
+                    count = Polygon.Vertices.Count;
                     for (int i = 0; i < count; i++)
                     {
                         int j = (i + 1) % count;
-                        Area += kq.Vertices[i].X * kq.Vertices[j].Y;
-                        Area -= kq.Vertices[i].Y * kq.Vertices[j].X;
+                        Area += Polygon.Vertices[i].X * Polygon.Vertices[j].Y;
+                        Area -= Polygon.Vertices[i].Y * Polygon.Vertices[j].X;
                     }
                     Area /= 2.0;
                     if (Area < 0.0)

@@ -10,16 +10,16 @@ namespace SVxConverter.NFF.Types
     public int X;
     public int Y;
 
-    internal void WriteToStream(Stream jo)
+    internal void WriteToStream(Stream stream)
     {
-      StreamHelper.WriteIntegerToStream(jo, X);
-      StreamHelper.WriteIntegerToStream(jo, Y);
+      StreamHelper.WriteIntegerToStream(stream, X);
+      StreamHelper.WriteIntegerToStream(stream, Y);
     }
 
-    internal void ReadFromStream(Stream jp)
+    internal void ReadFromStream(Stream stream)
     {
-      X = StreamHelper.ReadIntegerFromStream(jp);
-      Y = StreamHelper.ReadIntegerFromStream(jp);
+      X = StreamHelper.ReadIntegerFromStream(stream);
+      Y = StreamHelper.ReadIntegerFromStream(stream);
     }
   }
 

@@ -8,14 +8,14 @@ namespace SVxConverter.NFF.Types
   {
     public readonly TNFFMagicNumberType MajicNumber = new TNFFMagicNumberType();
 
-    internal virtual void WriteToStream(Stream mx)
+    internal virtual void WriteToStream(Stream stream)
     {
-      MajicNumber.WriteToStream(mx);
+      MajicNumber.WriteToStream(stream);
     }
 
-    internal virtual void ReadFromStream(Stream nc)
+    internal virtual void ReadFromStream(Stream stream)
     {
-      MajicNumber.ReadFromStream(nc);
+      MajicNumber.ReadFromStream(stream);
     }
   }
 }

@@ -22,12 +22,12 @@ namespace SVxConverter.NFF.Utils
 
         public static void ReadCoordFromStream(Stream stream, out double? X, out double? Y, double? OriginX, double? OriginY)
         {
-            int ElementCount = StreamHelper.ReadIntegerFromStream(stream);
+            int IntegerX = StreamHelper.ReadIntegerFromStream(stream);
 
             double? pX;
             double? pY;
 
-            pX = ConvertIntegerOrdinateToRealOrdinate(ElementCount);
+            pX = ConvertIntegerOrdinateToRealOrdinate(IntegerX);
             pY = ConvertIntegerOrdinateToRealOrdinate(StreamHelper.ReadIntegerFromStream(stream));
 
             if (pX != null && OriginX != null)

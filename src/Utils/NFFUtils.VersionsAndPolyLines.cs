@@ -170,39 +170,39 @@ namespace SVxConverter.NFF.Utils
             // Step 1: Loop through the given entities and build some lists to track logically connected begin/end pairs
 
             // Process all lines
-            int OhSix = 0;
-            while (OhSix < Entities.Count)
+            int EntityIndex = 0;
+            while (EntityIndex < Entities.Count)
             {
-                if (!(Entities[OhSix] is TNFFLineworkLineEntity lineEntity))
+                if (!(Entities[EntityIndex] is TNFFLineworkLineEntity lineEntity))
                 {
-                    OhSix++;
+                    EntityIndex++;
                     continue;
                 }
                 lineEntity.GuidanceID = 0;   // Mark the line as not yet converted
                 NFFAddEntityTo2DIndex(Table, extType, min, max, TableSize, lineEntity, lineEntity.X1, lineEntity.Y1);   // Add to the 2D list
                 NFFAddEntityTo2DIndex(Table, extType, min, max, TableSize, lineEntity, lineEntity.X2, lineEntity.Y2);   // Add again in the opposite direction
-                OhSix++;
+                EntityIndex++;
             }
 
             TNFFLineworkPolyLineEntity ActiveLine = null;     // Pointer to the current poly line to which we are currently adding line segments
             TNFFLineworkLineEntity CurrentLine = null;        // Original line being sought from the 2D index
             TNFFLineworkLineEntity LastLine = null;           // Previous line sought (or null)
-            int OhSeven = Table.Count - 1;
-            while (OhSeven >= 0)  // From last to first row of the 2D index
+            int RowIndex = Table.Count - 1;
+            while (RowIndex >= 0)  // From last to first row of the 2D index
             {
                 // Look for a line from which to start a new polyline
-                while (OhSeven > -1 && CurrentLine is null)
+                while (RowIndex > -1 && CurrentLine is null)
                 {
                     // Skip the row if empty
-                    if (Table[OhSeven] is null || Table[OhSeven].Count == 0)
+                    if (Table[RowIndex] is null || Table[RowIndex].Count == 0)
                     {
-                        OhSeven--;
+                        RowIndex--;
                         continue;
                     }
 
                     // Detach the last entity from the row
-                    CurrentLine = Table[OhSeven].Last();
-                    Table[OhSeven].RemoveAt(Table[OhSeven].Count - 1);
+                    CurrentLine = Table[RowIndex].Last();
+                    Table[RowIndex].RemoveAt(Table[RowIndex].Count - 1);
 
                     // Has the entity been disconnected?
                     if (CurrentLine.GuidanceID == int.MaxValue)
