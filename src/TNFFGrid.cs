@@ -279,7 +279,7 @@ namespace SVxConverter.NFF
         {
             switch (EdgeIndex)
             {
-                case 0:
+                case NFFConstants.kNFFGridTopEdge:
                     {
                         // Top Edge
                         EMinX = MinX;
@@ -288,7 +288,7 @@ namespace SVxConverter.NFF
                         EMaxY = MaxY;
                         break;
                     }
-                case 1:
+                case NFFConstants.kNFFGridRightEdge:
                     {
                         // Right Edge
                         EMinX = MaxX;
@@ -297,7 +297,7 @@ namespace SVxConverter.NFF
                         EMaxY = MaxY;
                         break;
                     }
-                case 2:
+                case NFFConstants.kNFFGridBottomEdge:
                     {
                         // Bottom Edge
                         EMinX = MinX;
@@ -306,7 +306,7 @@ namespace SVxConverter.NFF
                         EMaxY = MinY;
                         break;
                     }
-                case 3:
+                case NFFConstants.kNFFGridLeftEdge:
                     {
                         // Left Edge
                         EMinX = MinX;

@@ -139,7 +139,7 @@ namespace SVxConverter.NFF
           AFileVersion
           );
 
-        if  ((int) Owner.LastError != 0)
+        if  (Owner.LastError != TNFFErrorStatus.nffErrorNone)
         {
           return;
         }
@@ -150,7 +150,7 @@ namespace SVxConverter.NFF
       string  AFilePath
     )
     {
-      if  ((int) Owner.FileVersion <= 1)
+      if  (Owner.FileVersion <= TNFFFileVersions.nffVersion1_1)
       {
         throw
           new NotSupportedException ();

@@ -92,8 +92,8 @@ namespace SVxConverter.NFF {
                 }
             }
             if (count > 0) {
-                bool orientTrianglesToEdge = edge == 0;
-                freverseTriangles = orientTrianglesToEdge || edge == 2;
+                bool orientTrianglesToEdge = edge == NFFConstants.kNFFGridTopEdge;
+                freverseTriangles = orientTrianglesToEdge || edge == NFFConstants.kNFFGridBottomEdge;
                 System.Array.Sort(facesIntersectingEdge, 0, count, new TAscendingSurfaceTriangleSorter(this));
                 for (int I = 0; I < count; I++) {
                     facesIntersectingEdge[I] = (UInt16) (((TTriStoreObject) triangleList[facesIntersectingEdge[I]]).Tag - 1);

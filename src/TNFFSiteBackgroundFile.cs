@@ -21,7 +21,7 @@ namespace SVxConverter.NFF
                     {
                         NFFFileType = TNFFFileType.nffSVLFile,
                         FileVersion = RequestedNFFFileVersion,
-                        GridSize = 65000
+                        GridSize = NFFConstants.kNFFSiteMapLineworkGridSize
                     };
         }
 

@@ -93,7 +93,7 @@ namespace SVxConverter.NFF.Linework
         // the elevation, stationing and guidance ID flags share it, from 1.5 on a flags byte follows.
         protected void SaveHeaderToNFFStream(Stream stream, TNFFFileVersions FileVersion)
         {
-            if ((int)FileVersion < 5)
+            if (FileVersion < TNFFFileVersions.nffVersion1_5)
             {
                 int TypeByte = (byte)FElementType;
                 if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)

@@ -73,9 +73,9 @@ namespace SVxConverter.NFF.Linework
 			{
 				base[i].SaveToNFFStream(stream, OriginX, OriginY, FileVersion);
 			}
-			if ((int)FileVersion >= 2)
+			if (FileVersion >= TNFFFileVersions.nffVersion1_2)
 			{
-				StreamHelper.WriteByteToStream(stream, 8);
+				StreamHelper.WriteByteToStream(stream, (byte)TNFFLineWorkElementType.kNFFLineworkEndElement);
 			}
 		}
 		
@@ -85,7 +85,7 @@ namespace SVxConverter.NFF.Linework
 			{
 				byte headerByte = StreamHelper.ReadByteFromStream(stream);
 				TNFFLineWorkElementType elementType;
-				if ((int)FileVersion < 5)
+				if (FileVersion < TNFFFileVersions.nffVersion1_5)
 				{
 					elementType = (TNFFLineWorkElementType)(headerByte & 15);
 				}
@@ -101,37 +101,37 @@ namespace SVxConverter.NFF.Linework
 				bool hasStationing;
 				bool hasElevation;
 				bool hasCrossSlope;
-				if ((int)FileVersion >= 5)
+				if (FileVersion >= TNFFFileVersions.nffVersion1_5)
 				{
 					byte flagsByte = StreamHelper.ReadByteFromStream(stream);
-					hasGuidanceID = ((flagsByte & 4) != 0);
-					hasStationing = (flagsByte & 2) != 0;
-					hasElevation = (flagsByte & 1) != 0;
-					hasCrossSlope = (flagsByte & 8) != 0;
+					hasGuidanceID = ((flagsByte & NFFConstants.kNFFElementHeaderHasGuidanceID) != 0);
+					hasStationing = (flagsByte & NFFConstants.kNFFElementHeaderHasStationing) != 0;
+					hasElevation = (flagsByte & NFFConstants.kNFFElementHeaderHasElevation) != 0;
+					hasCrossSlope = (flagsByte & NFFConstants.kNFFElementHeaderHasCrossSlope) != 0;
 				}
 				else
 				{
-					hasGuidanceID = ((headerByte & 128) != 0);
-					hasStationing = (headerByte & 64) != 0;
-					hasElevation = (headerByte & 32) != 0;
+					hasGuidanceID = ((headerByte & NFFConstants.kNFFHasGuidanceID) != 0);
+					hasStationing = (headerByte & NFFConstants.kNFFHasStationing) != 0;
+					hasElevation = (headerByte & NFFConstants.kNFFHasHeight) != 0;
 					hasCrossSlope = false;
 				}
 				TNFFLineWorkEntity entity = NFFUtils.CreateLineworkEntity(elementType);
 				if (hasGuidanceID)
 				{
-					entity.HeaderFlags |= 4;
+					entity.HeaderFlags |= NFFConstants.kNFFElementHeaderHasGuidanceID;
 				}
 				if (hasStationing)
 				{
-					entity.HeaderFlags |= 2;
+					entity.HeaderFlags |= NFFConstants.kNFFElementHeaderHasStationing;
 				}
 				if (hasElevation)
 				{
-					entity.HeaderFlags |= 1;
+					entity.HeaderFlags |= NFFConstants.kNFFElementHeaderHasElevation;
 				}
 				if (hasCrossSlope)
 				{
-					entity.HeaderFlags |= 8;
+					entity.HeaderFlags |= NFFConstants.kNFFElementHeaderHasCrossSlope;
 				}
 				entity.LoadFromNFFStream(stream, OriginX, OriginY, hasGuidanceID, FileVersion);
 				Add(entity);

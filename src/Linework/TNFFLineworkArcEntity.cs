@@ -116,7 +116,7 @@ namespace SVxConverter.NFF.Linework
         public override void LoadFromNFFStream(Stream stream, double? OriginX, double? OriginY, bool HasGuidanceID, TNFFFileVersions FileVersion)
         {
             LoadGuidableHeaderFromNFFStream(stream, HasGuidanceID);
-            bool HasZ = (HeaderFlags & 1) != 0;
+            bool HasZ = (HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0;
             NFFUtils.ReadCoordFromStream(stream, out X1, out Y1, OriginX, OriginY);
             Z1 = HasZ ? NFFUtils.ReadFixedPoint32FromStream(stream) : null;
             NFFUtils.ReadCoordFromStream(stream, out X2, out Y2, OriginX, OriginY);

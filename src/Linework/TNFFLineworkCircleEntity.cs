@@ -143,7 +143,7 @@ namespace SVxConverter.NFF.Linework
             Colour = NFFUtils.ReadColourFromStream(stream);
             EntityFlags = StreamHelper.ReadByteFromStream(stream);
             NFFUtils.ReadCoordFromStream(stream, out X, out Y, OriginX.Value, OriginY.Value);
-            if ((HeaderFlags & 1) != 0)
+            if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)
             {
                 Z = NFFUtils.ReadFixedPoint32FromStream(stream);
             }
@@ -152,7 +152,7 @@ namespace SVxConverter.NFF.Linework
                 Z = null;
             }
 
-            if ((HeaderFlags & 8) != 0)
+            if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasCrossSlope) != 0)
             {
                 NFFUtils.ReadCrossSlopeInformationFromStream(stream, out LeftCrossSlope, out RightCrossSlope);
             }

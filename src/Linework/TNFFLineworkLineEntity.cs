@@ -94,8 +94,8 @@ namespace SVxConverter.NFF.Linework
 			Colour = NFFUtils.ReadColourFromStream( stream );
 			EntityFlags = StreamHelper.ReadByteFromStream( stream );
 			NFFUtils.ReadCoordFromStream( stream, out X1, out Y1, OriginX.Value, OriginY.Value );
-			if ( ( HeaderFlags & 1 ) == 1 ) Z1 = NFFUtils.ReadFixedPoint32FromStream( stream ); else Z1 = null;
-			if ( ( HeaderFlags & 8 ) == 8 )
+			if ( ( HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation ) != 0 ) Z1 = NFFUtils.ReadFixedPoint32FromStream( stream ); else Z1 = null;
+			if ( ( HeaderFlags & NFFConstants.kNFFElementHeaderHasCrossSlope ) != 0 )
 				NFFUtils.ReadCrossSlopeInformationFromStream( stream, out StartLeftCrossSlope, out StartRightCrossSlope );
 			else
 			{
@@ -103,10 +103,10 @@ namespace SVxConverter.NFF.Linework
 				StartRightCrossSlope = null;
 			}
 			NFFUtils.ReadCoordFromStream( stream, out X2, out Y2, OriginX.Value, OriginY.Value );
-			if ( ( HeaderFlags & 1 ) == 1 )
+			if ( ( HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation ) != 0 )
 				Z2 = NFFUtils.ReadFixedPoint32FromStream( stream );
 			else Z2 = null;
-			if ( ( HeaderFlags & 8 ) == 8 ) NFFUtils.ReadCrossSlopeInformationFromStream( stream, out EndLeftCrossSlope, out EndRightCrossSlope );
+			if ( ( HeaderFlags & NFFConstants.kNFFElementHeaderHasCrossSlope ) != 0 ) NFFUtils.ReadCrossSlopeInformationFromStream( stream, out EndLeftCrossSlope, out EndRightCrossSlope );
 			else
 			{
 				EndLeftCrossSlope = null;

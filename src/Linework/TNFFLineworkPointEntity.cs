@@ -69,7 +69,7 @@ namespace SVxConverter.NFF.Linework
             Colour = NFFUtils.ReadColourFromStream(stream);
             EntityFlags = StreamHelper.ReadByteFromStream(stream);
             NFFUtils.ReadCoordFromStream(stream, out X, out Y, OriginX.Value, OriginY.Value);
-            if ((HeaderFlags & 1) == 1)
+            if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)
                 Z = NFFUtils.ReadFixedPoint32FromStream(stream);
             else
                 Z = default(double?);

@@ -132,9 +132,9 @@ namespace SVxConverter.NFF.Linework
             {
                 TNFFLineworkPolyLineVertexEntity Vertex = TNFFLineworkPolyLineVertexEntity.Create(this);
                 NFFUtils.ReadCoordFromStream(stream, out Vertex.X, out Vertex.Y, OriginX, OriginY);
-                if ((HeaderFlags & 1) != 0)
+                if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)
                     Vertex.Z = NFFUtils.ReadFixedPoint32FromStream(stream);
-                if ((HeaderFlags & 8) != 0)
+                if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasCrossSlope) != 0)
                     NFFUtils.ReadCrossSlopeInformationFromStream(stream, out Vertex.LeftCrossSlope, out Vertex.RightCrossSlope);
                 Vertices.Add(Vertex);
             }

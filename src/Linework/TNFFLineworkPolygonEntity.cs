@@ -134,11 +134,11 @@ namespace SVxConverter.NFF.Linework
                 do
                 {
                     NFFUtils.ReadCoordFromStream(stream, out AX, out AY, OriginX, OriginY);
-                    if ((HeaderFlags & 1) != 0)
+                    if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)
                         AZ = NFFUtils.ReadFixedPoint32FromStream(stream);
                     else
                         AZ = null;
-                    if ((HeaderFlags & 8) != 0)
+                    if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasCrossSlope) != 0)
                         NFFUtils.ReadCrossSlopeInformationFromStream(stream, out LeftCrossSlope, out RightCrossSlope);
                     else
                     {

@@ -110,7 +110,7 @@ namespace SVxConverter.NFF.Linework
             {
                 NFFUtils.ReadCoordFromStream(stream, out double X, out double Y, OriginX, OriginY);
                 TNFFLineworkSmoothedPolyLineVertexEntity Vertex = TNFFLineworkSmoothedPolyLineVertexEntity.Create(this, X, Y, null);
-                if ((HeaderFlags & 1) != 0)
+                if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)
                     Vertex.Z = NFFUtils.ReadFixedPoint32FromStream(stream);
                 Vertex.Alpha = StreamHelper.ReadDoubleFromStream(stream);
                 Vertex.Beta = StreamHelper.ReadDoubleFromStream(stream);

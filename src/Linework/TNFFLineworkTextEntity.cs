@@ -160,15 +160,15 @@ namespace SVxConverter.NFF.Linework
 
             byte Flags = 0;
             if ((Styles & TFontStyles.fsBold) == TFontStyles.fsBold)
-                Flags |= 2;
+                Flags |= NFFConstants.kNFFtsBold;
             if ((Styles & TFontStyles.fsItalic) == TFontStyles.fsItalic)
-                Flags |= 8;
+                Flags |= NFFConstants.kNFFtsItalic;
 
             if ((Styles & TFontStyles.fsUnderline) == TFontStyles.fsUnderline)
-                Flags |= 1;
+                Flags |= NFFConstants.kNFFtsUnderlined;
 
             if ((Styles & TFontStyles.fsStrikeOut) == TFontStyles.fsStrikeOut)
-                Flags |= 4;
+                Flags |= NFFConstants.kNFFtsStrikeout;
 
             StreamHelper.WriteByteToStream(stream, Flags);
 
@@ -193,13 +193,13 @@ namespace SVxConverter.NFF.Linework
 
             // reset the styles.
             Styles = 0;
-            if ((EntityFlags & 1) == 1)
+            if ((EntityFlags & NFFConstants.kNFFtsUnderlined) != 0)
                 Styles |= TFontStyles.fsUnderline;
-            if ((EntityFlags & 2) == 2)
+            if ((EntityFlags & NFFConstants.kNFFtsBold) != 0)
                 Styles |= TFontStyles.fsBold;
-            if ((EntityFlags & 4) == 4)
+            if ((EntityFlags & NFFConstants.kNFFtsStrikeout) != 0)
                 Styles |= TFontStyles.fsStrikeOut;
-            if ((EntityFlags & 8) == 8)
+            if ((EntityFlags & NFFConstants.kNFFtsItalic) != 0)
                 Styles |= TFontStyles.fsItalic;
 
             Orientation = StreamHelper.ReadSingleFromStream(stream).Value;

@@ -145,8 +145,8 @@ namespace SVxConverter.NFF.Types
 
         public void WriteCrossSlopeInformation(double? LeftSlope, double? RightSlope)
         {
-            float left = LeftSlope == null ? 1e38f : (float)LeftSlope;
-            float right = RightSlope == null ? 1e38f : (float)RightSlope;
+            float left = LeftSlope == null ? NFFConstants.kNFFNullCrossSlopeValue : (float)LeftSlope;
+            float right = RightSlope == null ? NFFConstants.kNFFNullCrossSlopeValue : (float)RightSlope;
             WriteLine(string.Format("CrossSlope [Left: {0}, Right: {1}]", left, right));
         }
 

@@ -6,7 +6,7 @@ using TTMLib;
 namespace SVxConverter.NFF.Types {
 
     public class TNFFMagicNumberType {
-        byte[] sz = new byte[8];
+        byte[] sz = new byte[NFFConstants.kTNFFMagicNumberArraySize];
 
         internal void WriteToStream(System.IO.Stream stream) {
             StreamHelper.WriteBytesToStream(stream, sz, 0, sz.Length);
@@ -17,14 +17,14 @@ namespace SVxConverter.NFF.Types {
         }
 
         public void InitFromMagicNumber(string magicNumber) {
-            if (magicNumber.Length != 8)
+            if (magicNumber.Length != NFFConstants.kTNFFMagicNumberArraySize)
                 throw new ArgumentOutOfRangeException("magicNumber", "Magic numbers must be 8 character long");
 
             sz = Encoding.UTF8.GetBytes(magicNumber);
         }
 
         public override string ToString() {
-            return Encoding.UTF8.GetString(sz, 0, 8);
+            return Encoding.UTF8.GetString(sz, 0, NFFConstants.kTNFFMagicNumberArraySize);
         }
     }
 }

@@ -198,9 +198,9 @@ namespace SVxConverter.NFF.Utils
 
             // The % operator keeps the sign of the dividend, so negatives are shifted up, for
             // example -PI/2 becomes 3PI/2.
-            double d = id.Value % 6.2831853071795862;
+            double d = id.Value % Math.PI * 2.0;
             if (d < 0.0)
-                d += 6.2831853071795862;
+                d += Math.PI * 2.0;
             return d;
         }
 

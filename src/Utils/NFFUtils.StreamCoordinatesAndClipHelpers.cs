@@ -47,8 +47,8 @@ namespace SVxConverter.NFF.Utils
             lc = StreamHelper.ReadSingleFromStream(stream);
             rc = StreamHelper.ReadSingleFromStream(stream);
 
-            LeftCrossSlope = (lc == 1e+38f ? null : (lc == null ? null : (double?)lc));
-            RightCrossSlope = (rc == 1e+38f ? null : (rc == null ? null : (double?)rc));
+            LeftCrossSlope = (lc == NFFConstants.kNFFNullCrossSlopeValue ? null : (lc == null ? null : (double?)lc));
+            RightCrossSlope = (rc == NFFConstants.kNFFNullCrossSlopeValue ? null : (rc == null ? null : (double?)rc));
         }
 
         public static void ReadXYZFromStream(Stream stream, out double X, out double Y, out double? Z)

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using SVxConverter.NFF.Types;
 using TTMLib;
 
 namespace SVxConverter.NFF.Utils
@@ -145,18 +146,18 @@ namespace SVxConverter.NFF.Utils
         {
             string str = svoFontName.ToUpperInvariant();
             if (str == "ARIAL")
-                return (byte)0;
+                return kNFFFontIndexArial;
             if (str == "ARIAL NARROW")
-                return (byte)1;
+                return kNFFFontIndexArialNarrow;
             if (str == "TIMES NEW ROMAN")
-                return (byte)2;
+                return kNFFFontIndexTimes;
             if (str == "COURIER NEW")
-                return (byte)3;
+                return kNFFFontIndexCourierNew;
             if (str == "TAHOMA")
-                return (byte)4;
+                return kNFFFontIndexTahome;
             if (str.StartsWith("TIMES NEW ROMAN", StringComparison.Ordinal))
-                return (byte)2;
-            return !str.StartsWith("COURIER", StringComparison.Ordinal) ? (byte)0 : (byte)3;
+                return kNFFFontIndexTimes;
+            return !str.StartsWith("COURIER", StringComparison.Ordinal) ? kNFFFontIndexArial : kNFFFontIndexCourierNew;
         }
 
         /// <summary>
@@ -166,13 +167,13 @@ namespace SVxConverter.NFF.Utils
         {
             switch (fontValue)
             {
-                case (byte)1:
+                case kNFFFontIndexArialNarrow:
                     return "Arial Narrow";
-                case (byte)2:
+                case kNFFFontIndexTimes:
                     return "Times New Roman";
-                case (byte)3:
+                case kNFFFontIndexCourierNew:
                     return "Courier New";
-                case (byte)4:
+                case kNFFFontIndexTahome:
                     return "Tahoma";
                 default:
                     return "Arial";
@@ -441,8 +442,8 @@ namespace SVxConverter.NFF.Utils
         /// </summary>
         public static void WriteCrossSlopeInformationToStream(Stream stream, double? LeftSlope, double? RightSlope)
         {
-            float left = LeftSlope.HasValue ? (float)LeftSlope.Value : 1E+38f;
-            float right = RightSlope.HasValue ? (float)RightSlope.Value : 1E+38f;
+            float left = LeftSlope.HasValue ? (float)LeftSlope.Value : NFFConstants.kNFFNullCrossSlopeValue;
+            float right = RightSlope.HasValue ? (float)RightSlope.Value : NFFConstants.kNFFNullCrossSlopeValue;
             StreamHelper.WriteSingleToStream(stream, new float?(left));
             StreamHelper.WriteSingleToStream(stream, new float?(right));
         }
