@@ -98,9 +98,7 @@ public class TNFFGridLineworkFile : TNFFGridFile
     internal override void LoadFromNFFStreamImplementation(Stream stream, int length)
       {
         TNFFLineworkGridFileHeader TempHeader = new TNFFLineworkGridFileHeader();
-        TNFFLineworkGridFileHeader HeaderRef = TempHeader;
-        Stream sbuf = stream;
-        HeaderRef.ReadFromStream(sbuf);
+        TempHeader.ReadFromStream(stream);
         if (TempHeader.MajicNumber.ToString() != NFFConstants.kNFFLineworkFileMajicNumber)
           throw new NotSupportedException(@"Not NFF grid GridLinework file format!");
         TNFFFileVersions DecodedVersion;

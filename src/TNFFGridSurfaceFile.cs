@@ -92,11 +92,10 @@ namespace SVxConverter.NFF {
                 }
             }
             if (count > 0) {
-                bool orientTrianglesToEdge = edge == NFFConstants.kNFFGridTopEdge;
-                freverseTriangles = orientTrianglesToEdge || edge == NFFConstants.kNFFGridBottomEdge;
+                freverseTriangles = edge == NFFConstants.kNFFGridTopEdge || edge == NFFConstants.kNFFGridBottomEdge;
                 System.Array.Sort(facesIntersectingEdge, 0, count, new TAscendingSurfaceTriangleSorter(this));
                 for (int I = 0; I < count; I++) {
-                    facesIntersectingEdge[I] = (UInt16) (((TTriStoreObject) triangleList[facesIntersectingEdge[I]]).Tag - 1);
+                    facesIntersectingEdge[I] = (UInt16) (triangleList[facesIntersectingEdge[I]].Tag - 1);
                 }
             }
         }

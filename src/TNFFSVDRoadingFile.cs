@@ -20,11 +20,11 @@ namespace SVxConverter.NFF
 				// Only an alignment whose guidance ID is a profile alignment is flagged as a profile
 				if (profile != null && profile.GuidanceAlignmentType == TNFFGuidanceAlignmentType.nffProfileAlignment)
 				{
-					GuidanceAlignments[I].HeaderFlags |= (byte)TNFFGuidanceHeaderFlags.nffGHFIsAProfile;
+					GuidanceAlignments[I].HeaderFlags |= TNFFGuidanceHeaderFlags.nffGHFIsAProfile;
 				}
 				else
 				{
-					GuidanceAlignments[I].HeaderFlags &= (byte)(~(byte)TNFFGuidanceHeaderFlags.nffGHFIsAProfile);
+					GuidanceAlignments[I].HeaderFlags &= (byte)(~TNFFGuidanceHeaderFlags.nffGHFIsAProfile);
 				}
 
 			}
@@ -61,7 +61,7 @@ namespace SVxConverter.NFF
 			for (int I = 0; I < GuidanceAlignments.Count; ++I)
 			{
 				// Flag as a profile
-				GuidanceAlignments[I].HeaderFlags |= (byte)TNFFGuidanceHeaderFlags.nffGHFIsAProfile;
+				GuidanceAlignments[I].HeaderFlags |= TNFFGuidanceHeaderFlags.nffGHFIsAProfile;
 			}
 			// Now save as normal
 			base.SaveToFile(Filename, saveInfo, ref ErrorStatus);

@@ -136,24 +136,17 @@ namespace SVxConverter.NFF
             }
 
             count = StreamHelper.ReadIntegerFromStream(stream);
-            try
-            {
-                string name;
-                int offset = 0, length = 0;
+            //A directory cut short or corrupt fails the load, not leaves streams out of it
+            string name;
+            int offset = 0, length = 0;
 
-                for (int i = 0; i < count; i++)
-                {
-                    name = StreamHelper.ReadWideStringFromStream(stream);
-                    offset = StreamHelper.ReadIntegerFromStream(stream);
-                    length = StreamHelper.ReadIntegerFromStream(stream);
-                    
-                    Add(TNFFStreamInfo.Create(name, offset, length));
-                }
-            }
-            catch (Exception)
+            for (int i = 0; i < count; i++)
             {
-                //A directory cut short or corrupt fails the load, not leaves streams out of it
-                throw;
+                name = StreamHelper.ReadWideStringFromStream(stream);
+                offset = StreamHelper.ReadIntegerFromStream(stream);
+                length = StreamHelper.ReadIntegerFromStream(stream);
+                
+                Add(TNFFStreamInfo.Create(name, offset, length));
             }
 
             //Ensure streams are sorted first.

@@ -171,7 +171,7 @@ namespace SVxConverter.NFF.Linework
 		{
 			if (Count == 0)
 			{
-				return new TNFFBoundingBox((double?)null, (double?)null, (double?)null, (double?)null);
+				return new TNFFBoundingBox(null, null, null, null);
 			}
 			TNFFBoundingBox value = base[0].BoundingBox();
 			for (int i = 1; i < Count; i++)

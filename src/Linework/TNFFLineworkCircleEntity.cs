@@ -50,16 +50,6 @@ namespace SVxConverter.NFF.Linework
             double OriginY
         )
         {
-            if (!Is3D)
-            {
-                Is3D = false;
-            }
-
-            if (!IsCrossSloped)
-            {
-                IsCrossSloped = false;
-            }
-
             stream.WriteLine(this.GetType().Name);
             stream.Indent();
             try
@@ -92,16 +82,6 @@ namespace SVxConverter.NFF.Linework
             TNFFFileVersions FileVersion
         )
         {
-            if (!Is3D)
-            {
-                Is3D = false;
-            }
-
-            if (!IsCrossSloped)
-            {
-                IsCrossSloped = false;
-            }
-
             SaveHeaderToNFFStream(stream, FileVersion);
             if (GuidanceID != -1)
             {

@@ -37,7 +37,7 @@ namespace SVxConverter.NFF.Linework
 
         public override void DumpToText(TTextDumpStream stream, double OriginX, double OriginY)
         {
-            stream.WriteLine("" + GetType().Name);
+            stream.WriteLine(GetType().Name);
             stream.Indent();
             try
             {
@@ -72,7 +72,7 @@ namespace SVxConverter.NFF.Linework
             if ((HeaderFlags & NFFConstants.kNFFElementHeaderHasElevation) != 0)
                 Z = NFFUtils.ReadFixedPoint32FromStream(stream);
             else
-                Z = default(double?);
+                Z = null;
         }
 
         public override void SaveToStream(Stream stream)

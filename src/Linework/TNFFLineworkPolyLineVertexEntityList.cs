@@ -68,7 +68,7 @@ namespace SVxConverter.NFF.Linework
 			{
 			StreamHelper.WriteIntegerToStream(stream, Count);
 			for (int i=0; i<Count; ++i)
-				(this[i] as TNFFLineworkPolyLineVertexEntity).SaveToStream(stream);
+				this[i].SaveToStream(stream);
 			}
 		public void LoadFromStream(Stream stream)
 			{

@@ -38,12 +38,6 @@ namespace SVxConverter.NFF.Linework
             TNFFBoundingBox BoundingBox = new TNFFBoundingBox();
             int Index = 0;
             TNFFLineworkPolyLineVertexEntity Vertex = null;
-            bool localIs3D = Is3D;
-            bool localIsCrossSloped = IsCrossSloped;
-            if (!localIs3D)
-                Is3D = false;
-            if (!localIsCrossSloped)
-                IsCrossSloped = false;
             stream.WriteLine(this.GetType().Name);
             stream.Indent();
             try
@@ -60,9 +54,9 @@ namespace SVxConverter.NFF.Linework
                     {
                         Vertex = Vertices[Index];
                         stream.WriteCoord(Vertex.X, Vertex.Y, OriginX, OriginY);
-                        if (localIs3D)
+                        if (Is3D)
                             stream.WriteElevation(Vertex.Z);
-                        if (localIsCrossSloped)
+                        if (IsCrossSloped)
                             stream.WriteCrossSlopeInformation(Vertex.LeftCrossSlope, Vertex.RightCrossSlope);
                         Index++;
                     } while (Index < Vertices.Count);
@@ -79,12 +73,6 @@ namespace SVxConverter.NFF.Linework
             TNFFBoundingBox boundingBox = new TNFFBoundingBox();
             int Index = 0;
             TNFFLineworkPolyLineVertexEntity vertex = null;
-            bool localIs3D = Is3D;
-            bool localIsCrossSloped = IsCrossSloped;
-            if (!localIs3D)
-                Is3D = false;
-            if (!localIsCrossSloped)
-                IsCrossSloped = false;
             SaveHeaderToNFFStream(stream, FileVersion);
             if (GuidanceID != -1)
                 StreamHelper.WriteWordToStream(stream, (ushort)GuidanceID);
@@ -102,7 +90,7 @@ namespace SVxConverter.NFF.Linework
                 {
                     vertex = Vertices[Index];
                     NFFUtils.WriteCoordToStream(stream, vertex.X, vertex.Y, OriginX, OriginY);
-                    if (localIs3D)
+                    if (Is3D)
                         NFFUtils.WriteElevationToStream(stream, vertex.Z);
                     if (WritesCrossSlopesToNFFStream(FileVersion))
                         NFFUtils.WriteCrossSlopeInformationToStream(stream, vertex.LeftCrossSlope, vertex.RightCrossSlope);

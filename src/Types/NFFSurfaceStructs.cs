@@ -22,13 +22,9 @@ namespace SVxConverter.NFF.Types
 
         public void LoadFromStream(Stream stream)
         {
-            double? result = stream.ReadDoubleFromStream();
+            X = stream.ReadDoubleFromStream().Value;
 
-            X = result.Value;
-
-            result = stream.ReadDoubleFromStream();
-
-            Y = result.Value;
+            Y = stream.ReadDoubleFromStream().Value;
 
             Z = stream.ReadIntegerFromStream();
         }

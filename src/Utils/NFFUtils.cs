@@ -15,23 +15,23 @@ namespace SVxConverter.NFF.Utils
         /// <summary>
         /// Font index for Arial.
         /// </summary>
-        public const byte kNFFFontIndexArial = (byte)0;
+        public const byte kNFFFontIndexArial = 0;
         /// <summary>
         /// Font index for Arial Narrow.
         /// </summary>
-        public const byte kNFFFontIndexArialNarrow = (byte)1;
+        public const byte kNFFFontIndexArialNarrow = 1;
         /// <summary>
         /// Font index for Times New Roman.
         /// </summary>
-        public const byte kNFFFontIndexTimes = (byte)2;
+        public const byte kNFFFontIndexTimes = 2;
         /// <summary>
         /// Font index for Courier New.
         /// </summary>
-        public const byte kNFFFontIndexCourierNew = (byte)3;
+        public const byte kNFFFontIndexCourierNew = 3;
         /// <summary>
         /// Font index for Tahome.
         /// </summary>
-        public const byte kNFFFontIndexTahome = (byte)4;
+        public const byte kNFFFontIndexTahome = 4;
         /// <summary>
         /// Defines the smallest ordinate value.
         /// </summary>
@@ -89,39 +89,39 @@ namespace SVxConverter.NFF.Utils
             switch (color)
             {
                 case NFFUtils.NFFColours.Black:
-                    return (byte)7;
+                    return 7;
                 case NFFUtils.NFFColours.DarkRed:
-                    return (byte)15;
+                    return 15;
                 case NFFUtils.NFFColours.DarkGreen:
-                    return (byte)95;
+                    return 95;
                 case NFFUtils.NFFColours.DarkYellow:
-                    return (byte)55;
+                    return 55;
                 case NFFUtils.NFFColours.DarkBlue:
-                    return (byte)175;
+                    return 175;
                 case NFFUtils.NFFColours.DarkMagenta:
-                    return (byte)215;
+                    return 215;
                 case NFFUtils.NFFColours.DarkCyan:
-                    return (byte)135;
+                    return 135;
                 case NFFUtils.NFFColours.LightGrey:
-                    return (byte)9;
+                    return 9;
                 case NFFUtils.NFFColours.DarkGrey:
-                    return (byte)8;
+                    return 8;
                 case NFFUtils.NFFColours.Red:
-                    return (byte)1;
+                    return 1;
                 case NFFUtils.NFFColours.Green:
-                    return (byte)3;
+                    return 3;
                 case NFFUtils.NFFColours.Yellow:
-                    return (byte)2;
+                    return 2;
                 case NFFUtils.NFFColours.Blue:
-                    return (byte)5;
+                    return 5;
                 case NFFUtils.NFFColours.Magenta:
-                    return (byte)6;
+                    return 6;
                 case NFFUtils.NFFColours.Cyan:
-                    return (byte)4;
+                    return 4;
                 case NFFUtils.NFFColours.White:
-                    return (byte)7;
+                    return 7;
                 default:
-                    return (byte)7;
+                    return 7;
             }
         }
 
@@ -136,7 +136,7 @@ namespace SVxConverter.NFF.Utils
         /// </summary>
         public static void WriteColourToStream(Stream stream, byte svoColor)
         {
-            StreamHelper.WriteByteToStream(stream, (byte)NFFUtils.SVOToNFFColourMap[(int)svoColor]);
+            StreamHelper.WriteByteToStream(stream, (byte)NFFUtils.SVOToNFFColourMap[svoColor]);
         }
 
         /// <summary>
@@ -196,9 +196,9 @@ namespace SVxConverter.NFF.Utils
             if (!Num.HasValue || double.IsNaN(Num.Value))
                 return int.MaxValue;
             long num = (long)Math.Round(Num.Value * 10000.0);
-            if (num > (long)int.MaxValue)
+            if (num > int.MaxValue)
                 return int.MaxValue;
-            return num < (long)int.MinValue ? int.MaxValue : (int)num;
+            return num < int.MinValue ? int.MaxValue : (int)num;
         }
 
         internal static bool BoundsOverlap(double minX1, double minY1, double maxX1, double maxY1, int minX2, int minY2, int maxX2, int maxY2)
@@ -214,7 +214,7 @@ namespace SVxConverter.NFF.Utils
 
         private static void FillSVOToNFFColourMap()
         {
-            NFFColours[] colours = new NFFColours[60]
+            NFFColours[] NFFColors = new NFFColours[60]
             {
     NFFColours.Red,
     NFFColours.Red,
@@ -277,7 +277,7 @@ namespace SVxConverter.NFF.Utils
     NFFColours.DarkMagenta,
     NFFColours.DarkMagenta
             };
-            int[] numArray1 = new int[60]
+            int[] SVOColorIndexStart = new int[60]
             {
     1,
     10,
@@ -340,7 +340,7 @@ namespace SVxConverter.NFF.Utils
     235,
     245
             };
-            int[] numArray2 = new int[60]
+            int[] SVOColorIndexEnd = new int[60]
             {
     1,
     14,
@@ -403,12 +403,6 @@ namespace SVxConverter.NFF.Utils
     239,
     249
             };
-            NFFColours[] NFFColors = new NFFColours[60];
-            Array.Copy((Array)colours, (Array)NFFColors, colours.Length);
-            int[] SVOColorIndexStart = new int[60];
-            Array.Copy((Array)numArray1, (Array)SVOColorIndexStart, numArray1.Length);
-            int[] SVOColorIndexEnd = new int[60];
-            Array.Copy((Array)numArray2, (Array)SVOColorIndexEnd, numArray2.Length);
             for (int index1 = 0; index1 < NFFColors.Length; ++index1)
             {
                 NFFColours color = NFFColors[index1];
@@ -423,7 +417,7 @@ namespace SVxConverter.NFF.Utils
         /// </summary>
         public static double? ConvertIntegerOrdinateToRealOrdinate(int Num)
         {
-            return Num != int.MaxValue && Math.Abs((long)Num) <= (long)int.MaxValue ? new double?((double)Num / 10000.0) : new double?();
+            return Num != int.MaxValue && Math.Abs((long)Num) <= int.MaxValue ? new double?(Num / 10000.0) : new double?();
         }
 
         /// <summary>
@@ -463,7 +457,7 @@ namespace SVxConverter.NFF.Utils
         public static void WriteElevationToStream(Stream stream, double? Value)
         {
             int Num = NFFUtils.ConvertRealOrdinateToIntegerOrdinate(Value);
-            StreamHelper.WriteInteger(stream, Num, (byte)4);
+            StreamHelper.WriteInteger(stream, Num, 4);
         }
 
         /// <summary>
@@ -471,7 +465,7 @@ namespace SVxConverter.NFF.Utils
         /// </summary>
         public static int ReadColourFromStream(Stream stream)
         {
-            return (int)NFFUtils.NFFColorToSVOColor((NFFUtils.NFFColours)StreamHelper.ReadByteFromStream(stream));
+            return NFFUtils.NFFColorToSVOColor((NFFUtils.NFFColours)StreamHelper.ReadByteFromStream(stream));
         }
 
         /// <summary>
