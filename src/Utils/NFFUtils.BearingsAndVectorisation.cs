@@ -198,7 +198,7 @@ namespace SVxConverter.NFF.Utils
 
             // The % operator keeps the sign of the dividend, so negatives are shifted up, for
             // example -PI/2 becomes 3PI/2.
-            double d = id.Value % Math.PI * 2.0;
+            double d = id.Value % (Math.PI * 2.0);
             if (d < 0.0)
                 d += Math.PI * 2.0;
             return d;

@@ -189,6 +189,9 @@ namespace SVxConverter.NFF.Tests
             Assert.Equal(new[] { 37.699, 37.699, 12.566 }, new[] { NFFUtils.ArcLength(8, Math.PI / 4, 7 * Math.PI / 4, false),
                 NFFUtils.ArcLength(8, 7 * Math.PI / 4, Math.PI / 4, true), NFFUtils.ArcLength(8, 3 * Math.PI / 4, Math.PI / 4, true) }.Select(l => Math.Round(l, 3)));
 
+            // A deflection comes back in -PI to PI: three quarters of a turn is a quarter turn back.
+            Assert.Equal(-Math.PI / 2, NFFUtils.NormalizeDeflection(3 * Math.PI / 2), 10);
+
             // With x east and y north, a coordinate system whose bearings run clockwise.
             NFFUtils.arc_bounding_rectangle(-10, 0, 10, 0, 0, 0, true, true, out double xa, out double ya, out double xb, out double yb);
             Assert.Equal((-10.0, 0.0, 10.0, 10.0), (xa, ya, xb, yb));
